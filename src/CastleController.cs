@@ -211,7 +211,7 @@ public class CastleController : MonoBehaviour {
 
         // All MAX_FLOORS floors are built up front; setup_current_castle only switches them on or
         // off.
-        m_floors = new GameObject[ma2Global.MAX_FLOORS];
+        m_floors = new GameObject[ma2Global.K_MAX_FLOORS];
 
 
         // Index 0 is unused because monster numbers start at 1. These arrays are also indexed by
@@ -221,7 +221,7 @@ public class CastleController : MonoBehaviour {
         m_mon_help = new GameObject[ma2Global.n_monster + 1];
 
 
-        for (int floor = 0;  floor< ma2Global.MAX_FLOORS; floor++ )
+        for (int floor = 0;  floor< ma2Global.K_MAX_FLOORS; floor++ )
         {
             m_floors[floor] = NGUITools.AddChild(m_castle_base, m_floor_prefab); ;
 
@@ -322,7 +322,7 @@ public class CastleController : MonoBehaviour {
 
     void setup_current_castle() {
 
-        for (int floor = 0; floor <  ma2Global.MAX_FLOORS; floor++)
+        for (int floor = 0; floor <  ma2Global.K_MAX_FLOORS; floor++)
         {
 
             // Floors at or above cur_castle_floors are hidden; with 3 floors, indices 0 to 2 are
@@ -364,7 +364,7 @@ public class CastleController : MonoBehaviour {
 
         // The '+' button is shown only while there is room for another floor, beside the current
         // top floor.
-        m_plus.SetActive (ma2Global.pref.cur_castle_floors < ma2Global.MAX_FLOORS);
+        m_plus.SetActive (ma2Global.pref.cur_castle_floors < ma2Global.K_MAX_FLOORS);
         m_plus.transform.localPosition = new Vector3(272, K_BASE_Y + K_BASE_Y * (ma2Global.pref.cur_castle_floors-1) + 88, 0);
 
 
@@ -474,7 +474,7 @@ public class CastleController : MonoBehaviour {
     public void add_castle_floor() {
 
         // Stops at the floor cap; floor_coins is indexed by cur_castle_floors + 1 below.
-        if (ma2Global.pref.cur_castle_floors >= ma2Global.MAX_FLOORS) {
+        if (ma2Global.pref.cur_castle_floors >= ma2Global.K_MAX_FLOORS) {
             return;
         }
 
@@ -842,7 +842,7 @@ public class CastleController : MonoBehaviour {
     /// </summary>
     public void mon_to_helper_button() {
 
-        if (ma2Global.pref.n_helpers < ma2Global.MAX_HELPERS)
+        if (ma2Global.pref.n_helpers < ma2Global.K_MAX_HELPERS)
         {
             
             ma2Global.pref.helpers[ma2Global.pref.n_helpers] = m_cur_shown_monster_number;
@@ -1224,7 +1224,7 @@ public class CastleController : MonoBehaviour {
             }
             else if (m_cur_mon_list_tab_number == 2)
             {
-                if (ma2Global.mc_monsters.inner[expanded_ix].mon_type != ma2Global.MonsterType.zakoso               &&
+                if (ma2Global.mc_monsters.inner[expanded_ix].mon_type != ma2Global.MonsterType.ichi                 &&
                     ma2Global.mc_monsters.inner[expanded_ix].mon_type != ma2Global.MonsterType.attack_up            &&
                     ma2Global.mc_monsters.inner[expanded_ix].mon_type != ma2Global.MonsterType.attack_down                )
                 {

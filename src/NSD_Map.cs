@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ma2Global;
 
 [System.Serializable]
 public class NSD_Map : ScriptableObject {

@@ -62,6 +62,10 @@ public class ma2Global : SingletonMonoBehaviour<ma2Global>
 
     public const  int   K_MAX_FLOORS = 19;
     public const  int   K_MAX_ROOMS  = 57;
+    public const  int   N_ROOMS_IN_FLOOR = 3, n_monster = 57, IX_ITEM = 11, C_MONSTERS_PER_MAP = 10; // 一階の部屋数, モンスター数, 小判+魂, 一マップの敵数
+    public const  string NEKO_ANIM_FACE_N_IDLE = "N_idle", NEKO_ANIM_FACE_E_IDLE = "E_idle", NEKO_ANIM_FACE_W_IDLE = "W_idle", NEKO_ANIM_FACE_S_IDLE = "S_idle";
+    public const  string NEKO_ANIM_FACE_N_ENCOUNT = "N_encount", NEKO_ANIM_FACE_E_ENCOUNT = "E_encount", NEKO_ANIM_FACE_W_ENCOUNT = "W_encount", NEKO_ANIM_FACE_S_ENCOUNT = "S_encount";
+    public enum VirtualItemType { coin = 0, heal = 30, power = 31 };
 
     public static int   battle_got_coin        ; // バトルゲットコイン
     public static int   battle_got_force_count ; // バトルゲットアイテム個数（ここでは『成敗フォース』限定！)
