@@ -704,6 +704,7 @@ void Start () {
     message_panel_tweener = message_panel.GetComponent<TweenAlpha>();
     message_panel_showing = false;
     message_panel_tweener.ignoreTimeScale = false;
+    EventDelegate.Set(message_panel_tweener.onFinished, this.message_panel_tweener_finish);
 
     hide_all_results_sprites();
 

@@ -1513,6 +1513,7 @@ public class MapController : MonoBehaviour {
             )
         );
         this.neko_tween_position_finished();
+        EventDelegate.Set(((TweenPosition)neko_root.GetComponent("TweenPosition")).onFinished, this.neko_tween_position_finished);
         this.setup_ground(main_blocks, anim_main);
         main_blocks[K_MAIN_BLOCK].SetActive(true);
         this.make_lader();
