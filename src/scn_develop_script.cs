@@ -307,7 +307,7 @@ public class scn_develop_script : MonoBehaviour {
 	/// </summary>
 	private void	set_monster_to_syukuba_boss_and_se_neko_level_auto()
 	{
-		set_monster_to( ma2Global.nsd_kaido.syukuba[ cur_map_major_num ].kaidou_boss_number );
+		set_monster_to( System.Array.FindIndex( ma2Global.mc_monsters.inner, m => m.teki_number == ma2Global.nsd_kaido.syukuba[ cur_map_major_num ].kaidou_boss_number ) );
 		// set_neko_level_to stores its argument minus one, so passing neko_level + 1 keeps the
 		// level as it is before equipment and stats are recomputed.
 		set_neko_level_to( ma2Global.pref.neko_level + 1 );
