@@ -65,7 +65,7 @@ namespace UnityEngine
     public class WWW
     {
         static readonly HttpClient http = new HttpClient();
-        volatile bool done;
+        readonly Task request;
         string body, failure;
 
         public WWW(string url)
@@ -73,7 +73,7 @@ namespace UnityEngine
             string redirect = Environment.GetEnvironmentVariable("WWW_REDIRECT");
             int eq = redirect?.IndexOf('=') ?? -1;
             if (eq > 0 && url.StartsWith(redirect.Substring(0, eq))) url = redirect.Substring(eq + 1) + url.Substring(eq);
-            Task.Run(async () =>
+            request = Task.Run(async () =>
             {
                 try
                 {
@@ -82,12 +82,12 @@ namespace UnityEngine
                     else failure = (int)response.StatusCode + " " + response.ReasonPhrase;
                 }
                 catch (Exception e) { failure = e.Message; }
-                done = true;
             });
         }
 
-        public bool isDone => done;
-        public string error => done ? failure : null;
-        public string text => done ? body ?? "" : "";
+        // Frames run faster than real time; while the download is in flight a poll lasts up to a frame.
+        public bool isDone => request.Wait((int)(Engine.FrameTime * 1000));
+        public string error => request.IsCompleted ? failure : null;
+        public string text => request.IsCompleted ? body ?? "" : "";
     }
 }
