@@ -1,5 +1,5 @@
 // Stands in for NGUI's UIPanel, UIScrollView, UIGrid and SpringPanel. The host's drag messages move the
-// scroll view on its movable axes; releasing a drag fires onStoppedMoving.
+// scroll view on its movable axes; releasing a drag keeps the view within its content and fires onStoppedMoving.
 using UnityEngine;
 
 public class UIPanel : MonoBehaviour
@@ -50,7 +50,25 @@ public class UIScrollView : MonoBehaviour
 	{
 		if (!mMoved) return;
 		mMoved = false;
+		Restrict();
 		onStoppedMoving?.Invoke();
+	}
+
+	// As NGUI's RestrictWithinBounds on release: the content (the cells under this view's children) keeps the
+	// view covered, so the view's centre goes back between the outermost cells.
+	void Restrict()
+	{
+		float lx = float.MaxValue, hx = float.MinValue, ly = float.MaxValue, hy = float.MinValue;
+		foreach (Transform g in transform)
+			foreach (Transform c in g)
+			{
+				Vector3 v = mStart.Value - g.localPosition - c.localPosition;
+				lx = System.Math.Min(lx, v.x); hx = System.Math.Max(hx, v.x);
+				ly = System.Math.Min(ly, v.y); hy = System.Math.Max(hy, v.y);
+			}
+		if (lx > hx) return;
+		Vector3 p = transform.localPosition;
+		transform.localPosition = new Vector3(System.Math.Clamp(p.x, lx, hx), System.Math.Clamp(p.y, ly, hy), p.z);
 	}
 }
 
