@@ -315,7 +315,7 @@ public class RouteController : MonoBehaviour {
 			// too.
 			m_monster_obj.layer = 5;
 			change_color_of_all_child_sprite_and_layer (m_monster_obj,
-				ma2Global.mc_monsters.inner [ma2Global.g_cur_monster_ix].col);
+				System.Array.Find (ma2Global.mc_monsters.inner, m => m.teki_number == ma2Global.nsd_stayinfo.boss_id[ma2Global.pref.major_num]).col);
 			Animator anim = m_monster_obj.GetComponent<Animator> ();
 			anim.Play ("idle");
 
