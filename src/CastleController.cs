@@ -507,16 +507,15 @@ public class CastleController : MonoBehaviour {
         TweenAlpha.Begin (m_ConfirmExtendCover, 0.2f, 1.0f);
 
 
-        // With too few coins the dialog still opens, but the Yes button is disabled. Nothing here
-        // enables it again for a later opening.
-        if (ma2Global.pref.items[0] < ma2Global.mc_battle_params.floor_coins[ma2Global.pref.cur_castle_floors+1])
+        // With too few coins the dialog still opens, but the Yes button is disabled. It is set from
+        // the coin check on every opening, so coins that arrive later enable it again.
         {
             GameObject mobj_msg_cover = m_ConfirmExtendCover.transform.Find("Msg_panel").gameObject;
             GameObject mobj_btn = mobj_msg_cover.transform.Find ("Msg_Yes").gameObject;
 
 
             UIButton ubutton = mobj_btn.GetComponent<UIButton>();
-            ubutton.isEnabled = false;                
+            ubutton.isEnabled = ma2Global.pref.items[0] >= ma2Global.mc_battle_params.floor_coins[ma2Global.pref.cur_castle_floors+1];
 
         }
 
