@@ -40,6 +40,7 @@ public class Host {
 	readonly TextWriter output;
 	readonly List<Component> created = new();
 	int errors_seen;
+	bool loaded;
 
 	public Host(TextWriter output) { this.output = output; }
 
@@ -71,6 +72,7 @@ public class Host {
 	}
 
 	void Step() {
+		loaded = false;
 		Engine.Step();
 		for (; errors_seen < Engine.Errors.Count; errors_seen++)
 			W("error: " + Engine.Errors[errors_seen].Split('\n')[0].TrimEnd());
@@ -78,6 +80,7 @@ public class Host {
 
 	void Build(Scene scene, LoadSceneMode mode) {
 		W("scene: " + scene.name);
+		loaded = true;
 		created.RemoveAll(c => c == null);
 		if (!Scenes.TryGetValue(scene.name, out var def)) return;
 		var made = new List<Component>();
@@ -128,11 +131,13 @@ public class Host {
 		}
 	}
 
-	/// <summary>Runs one command, then one frame; false for quit.</summary>
+	/// <summary>Runs one command, then one frame; false for quit. A scene loaded by the last frame first
+	/// gets its Start frame, as in Unity before the user can touch it.</summary>
 	public bool Execute(string line) {
 		string[] a = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
 		if (a.Length == 0) return true;
 		if (a[0] == "quit") return false;
+		if (loaded) Step();
 		try {
 			Run(a);
 		} catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is InvalidCastException) {
