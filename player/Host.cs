@@ -143,10 +143,7 @@ public class Host {
 		} catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is InvalidCastException) {
 			Help();
 		}
-		string scene = SceneManager.GetActiveScene().name;
 		Step();
-		// A scene loaded at the end of that frame gets its first frame too, so its Start has run.
-		if (SceneManager.GetActiveScene().name != scene) Step();
 		return true;
 	}
 

@@ -8,7 +8,7 @@ public class TitleTests {
 	static Session NewGame() {
 		var s = new Session("scn_title");
 		Assert.Contains("label desc_label: ここは花のお江戸", s.Do("call new_btn", "ui"));
-		Assert.Contains("scene: scn_route", s.Do(Pages(7)));
+		Assert.Contains("scene: scn_route", s.Do(Pages(7).Append("scene").ToArray()));
 		Assert.True(ma2Global.pref.playing);
 		return s;
 	}
