@@ -518,6 +518,7 @@ void Start () {
     }
 
     init_adfurikun();
+    ld_spow = 99999;
     if (ma2Global.g_battle_is_kaido) {
         m_pause_button.SetActive(true);
     } else {
@@ -1268,11 +1269,14 @@ void game_step(BattleStep new_step) {
         break;
     case BattleStep.mon_healing_p:
         // The heal is max_yaruki · ratio_E rounded to nearest; the amount shown is the difference
-        // actually added, as a whole number. There is no clamp to max_yaruki here.
+        // actually added, as a whole number, after capping at max_yaruki.
         double tmp = ma2Global.teki_bp.max_yaruki * ma2Global.mc_battle_params.monster_kaifuku_ratio_E + 0.5;
         int i0 = (int)tmp;
         double before = ma2Global.teki_bp.yaruki;
         ma2Global.teki_bp.yaruki += i0;
+        if (ma2Global.teki_bp.yaruki > ma2Global.teki_bp.max_yaruki) {
+            ma2Global.teki_bp.yaruki = ma2Global.teki_bp.max_yaruki;
+        }
         i0 = (int)(ma2Global.teki_bp.yaruki - before);
         show_msg(ma2Global.mc_monsters.inner[mon_ix].teki_name
                     + "のやる気が\n"
@@ -1700,6 +1704,7 @@ void update_texts()
         }
         tx_spow.text =  ma2Global.pref.spow.ToString("#,0");
     }
+    ld_spow = ma2Global.pref.spow;
 }
 
 //========================================================================
