@@ -67,14 +67,15 @@ namespace UnityEngine
             halfDone = false;
         }
 
-        // A set trigger is taken on the next animator update; a state that has played its length moves to its
-        // next state (idle unless nextStates says otherwise; a state that is its own next state loops).
+        // A set trigger is taken on the next animator update from a resting (idle) state, else when the state
+        // has played its length (as a transition with exit time); a state that has played its length without
+        // a trigger moves to its next state (idle unless nextStates says otherwise; a state that is its own
+        // next state loops).
         internal void Tick(float dt)
         {
-            if (triggers.Count > 0)
+            if (triggers.Count > 0 && state.Contains("idle"))
             {
-                Enter(triggers[0]);
-                triggers.RemoveAt(0);
+                TakeTrigger();
                 return;
             }
             played += dt;
@@ -84,11 +85,18 @@ namespace UnityEngine
                 string s = state;
                 Engine.Guard(() => onHalfPlayed?.Invoke(this, s));
             }
-            if (played >= StateLength)
+            if (played >= StateLength && triggers.Count > 0) TakeTrigger();
+            else if (played >= StateLength)
             {
                 string next = nextStates.TryGetValue(state, out var n) ? n : "idle";
                 if (next != state) Enter(next);
             }
+        }
+
+        void TakeTrigger()
+        {
+            Enter(triggers[0]);
+            triggers.RemoveAt(0);
         }
 
         internal static void Reset()
