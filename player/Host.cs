@@ -259,7 +259,7 @@ public class Host {
 		var label = One<UILabel>(go);
 		if (label != null) parts.Add("label \"" + Esc(label.text) + "\"");
 		var sprite = One<UISprite>(go);
-		if (sprite != null) parts.Add("sprite " + sprite.spriteName + " alpha " + N(sprite.alpha));
+		if (sprite != null) parts.Add("sprite " + sprite.spriteName + " alpha " + N(sprite.alpha) + " fill " + N(sprite.fillAmount));
 		var button = One<UIButton>(go);
 		if (button != null) parts.Add(button.isEnabled ? "enabled" : "disabled");
 		var sr = One<SpriteRenderer>(go);
