@@ -3,7 +3,6 @@ using System;
 using System.Text;
 
 Console.OutputEncoding = Encoding.UTF8;
-if (Environment.GetEnvironmentVariable("SEED") is string seed) UnityEngine.Random.InitState(int.Parse(seed)); // SCRATCH
 var host = new Player.Host(Console.Out);
 host.Start(args.Length > 0 ? args[0] : "scn_title");
 string line;

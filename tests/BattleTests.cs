@@ -173,4 +173,144 @@ public class BattleTests {
 		Assert.Contains("label \"4/5\"", s.Do("show helper_label"));
 		Assert.Equal(0, ma2Global.pref.helpers[0]);
 	}
+
+	/// <summary>Wins at the cat's next turn: the debug button drops the monster's yaruki to 0 and the cat attacks.</summary>
+	static string Win(Session s) {
+		NekoTurn(s);
+		s.Do("call b_return_to_develop_scene", "call tap_on_attack_area");
+		return Until(s, "を倒した");
+	}
+
+	[Fact]
+	public void WinGivesItemsExpLevelAndWinsTheMonsterOverIntoAFreeRoom() {
+		var s = Battle(7, KAPPA, () => ma2Global.pref.neko_exp = 70);
+		Assert.Contains("かっぱを倒した", Win(s));
+		Until(s, "アイテムを手に入れた！");
+		Assert.Contains("label item_label_1: 小判22両", s.Do("ui"));
+		Until(s, "active", "g_OK_button");
+		s.Do("call click_ok_button");
+		Assert.Contains("駆け出し浪人になった！", Until(s, "になった！"));
+		Assert.Equal(94, ma2Global.pref.neko_exp);
+		Until(s, "active", "g_OK_button");
+		s.Do("call click_ok_button");
+		Assert.Contains("なんと、かっぱが\\n仲間になってくれた！", Until(s, "仲間になってくれた！"));
+		Until(s, "active", "g_OK_button");
+		s.Do("call click_ok_button");
+		Until(s, "scene: scn_develop");
+		Assert.True(ma2Global.final_battle_result_is_win);
+		Assert.Equal(5, ma2Global.pref.living_monster_num[0]);
+	}
+
+	[Fact]
+	public void WonOverIntoFullRoomsOffersAnAddedRoomAtFloorsTimes100() {
+		foreach (int coins in new[] { 99, 150 }) {
+			var s = Battle(7, KAPPA, () => {
+				ma2Global.pref.living_monster_num[0] = ma2Global.pref.living_monster_num[1] = ma2Global.pref.living_monster_num[2] = 1;
+				ma2Global.pref.items[(int)ma2Global.VirtualItemType.coin] = coins;
+			});
+			Win(s);
+			Until(s, "active", "g_OK_button");
+			s.Do("call click_ok_button");
+			Assert.Contains("が、部屋がいっぱいで\\nこれ以上仲間にできません。", Until(s, "部屋がいっぱい"));
+			Assert.Contains("label \"100\"", s.Do("show g_AddRoom_cost_label"));
+			if (coins < 100) {
+				Assert.Contains("disabled", s.Do("show g_AddRoom_button"));
+				s.Do("call click_akirame_button");
+				Until(s, "scene: scn_develop");
+				Assert.Equal(0, ma2Global.pref.mon_count[5]);
+			} else {
+				Assert.Contains("enabled", s.Do("show g_AddRoom_button"));
+				s.Do("call click_add_room_button");
+				Assert.Contains("増築した部屋にかっぱが\\n入りました。", s.Do("show message_label"));
+				Assert.Equal(2, ma2Global.pref.cur_castle_floors);
+				Assert.Equal(50, ma2Global.pref.items[(int)ma2Global.VirtualItemType.coin]);
+				Assert.Equal(5, ma2Global.pref.living_monster_num[3]);
+			}
+		}
+	}
+
+	[Fact]
+	public void ForceGaugeReturnsWhenAForceDropLiftsItTo10() {
+		var s = Battle(17, KAPPA, FromMap(100, 10));
+		Win(s);
+		Assert.Contains("sprite base_taikyu_2", s.Do("show spr_spow"));
+		Until(s, "アイテムを手に入れた！");
+		Assert.Contains("label tx_spow: 10", s.Do("ui"));
+		Assert.Contains("sprite base_taikyu_1", s.Do("show spr_spow"));
+	}
+
+	[Fact]
+	public void LoseOrRunOutOfForceOffersNoRetryWithoutAnAd() {
+		var s = Battle(4);
+		ma2Global.neko_rec.bp.yaruki = 20;
+		Assert.Contains("かっぱに\\nやられてしまった！", Until(s, "やられてしまった！"));
+		Assert.Contains("disabled", Until(s, "active", "g_Retry_button"));
+		s.Do("call click_akirame_button");
+		Until(s, "scene: scn_develop");
+		Assert.False(ma2Global.final_battle_result_is_win);
+		s = Battle(1);
+		ma2Global.pref.spow = 1;
+		NekoTurn(s);
+		s.Do("call tap_on_attack_area");
+		Assert.Contains("成敗フォースがなくなってしまった！", Until(s, "なくなってしまった！"));
+		Assert.Contains("disabled", Until(s, "active", "g_Retry_button"));
+		s.Do("call click_akirame_button");
+		Until(s, "scene: scn_develop");
+	}
+
+	/// <summary>A road battle from the route of a fresh game (日本橋 → 品川, two stages).</summary>
+	static Session Road(int seed) {
+		var s = new Session("scn_route");
+		UnityEngine.Random.InitState(seed);
+		s.Do("call start_battle", "wait 0.1");
+		return s;
+	}
+
+	[Fact]
+	public void RoadBattlesWalkInStageByStageAndTheLastWalksToTheNextTown() {
+		var s = Road(1);
+		Assert.Contains("いざ、バケ物退治に\\nしゅつじーん！", s.Do("show message_label_route"));
+		Assert.Contains("label \"01/02\"", s.Do("show g_tekiremain_text"));
+		Assert.Contains("label \"22\"", s.Do("show tx_spow"));
+		Assert.Contains("active", s.Do("show m_pause_button"));
+		Until(s, "バケ物の数：1/2匹", "message_label_route");
+		Win(s);
+		Until(s, "active", "g_OK_button");
+		s.Do("call click_ok_button");
+		Until(s, "scene: scn_battle");
+		s.Do("wait 0.1");
+		Assert.Contains("いよいよ、\\nラストバトルにゃー！", s.Do("show message_label_route"));
+		Assert.Contains("label \"02/02\"", s.Do("show g_tekiremain_text"));
+		Assert.Contains("label \"21\"", s.Do("show tx_spow"));
+		Win(s);
+		Until(s, "active", "g_OK_button");
+		s.Do("call click_ok_button");
+		Assert.Contains("いざ、次の宿場へ！", Until(s, "次の宿場へ"));
+		Until(s, "active", "g_OK_button");
+		s.Do("call click_ok_button");
+		Until(s, "scene: scn_route");
+		Assert.Contains("品川へ進むには", Until(s, "active", "m_confirm_message_panel") + s.Do("show m_confirm_message_text"));
+	}
+
+	[Fact]
+	public void PauseDuringTheWalkInStopsTimeUntilContinuedOrStopped() {
+		var s = Road(1);
+		s.Do("wait 1.5", "call b_pause", "wait 5");
+		Assert.Contains("active", s.Do("show m_pause_panel"));
+		Assert.Contains("しゅつじーん", s.Do("call tap_on_attack_area", "show message_label_route"));
+		s.Do("call b_pause_continue_battle");
+		Assert.Contains("hidden", s.Do("show m_pause_panel"));
+		Until(s, "バケ物の数：1/2匹", "message_label_route");
+		s = Road(1);
+		s.Do("wait 1.5", "call b_pause", "wait 1", "call b_pause_stop_battle");
+		Until(s, "scene: scn_route");
+		Assert.False(ma2Global.final_battle_result_is_win);
+		Assert.Equal(0, ma2Global.pref.major_num);
+		s = Road(1);
+		NekoTurn(s);
+		s.Do("call debug_kaidou_finish", "call tap_on_attack_area");
+		Until(s, "active", "g_OK_button");
+		s.Do("call click_ok_button");
+		Assert.Contains("いざ、次の宿場へ！", Until(s, "次の宿場へ"));
+	}
 }
