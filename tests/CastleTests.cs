@@ -6,10 +6,7 @@ using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
-public class CastleTests : IDisposable {
-	// The castle reads these on every opening and never clears the first: don't leave them set.
-	public void Dispose() => ma2Global.show_job_window_when_open_castle = ma2Global.final_job_is_success = false;
-
+public class CastleTests {
 	/// <summary>The player on scn_castle with a save that `setup` shaped as playing would have.</summary>
 	static Session Castle(Action<PlayerData> setup = null) {
 		ma2Global.pref = new PlayerData();

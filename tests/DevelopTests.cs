@@ -11,9 +11,6 @@ public class DevelopTests {
 	const string Csv = "# 品川 仕事3\nmap,1,2,1,2,100,3,30,99,1,0,0,0,0,0,0,海苔を探せ, 急げ\n\ntre,0.3,0,0,0,0,0,0,0,0,0.2\nwm,1,2\n" +
 		"dngn,4,4,1,4,0,0,0,0\nitem,1,1,10,0,0,1,0,npc,2,0,0,0\ndngn,5,4,2,2,0,0,0,0\nmsg,0\nrec,0,0,0,0,0,よく来たにゃ。\\n頼むにゃ！\n";
 
-	// The loaded map is game state that outlives a scene; each test starts as a fresh player would.
-	public DevelopTests() { ma2Global.nsd_map = null; }
-
 	static string[] Times(int n, string command) => Enumerable.Repeat(command, n).ToArray();
 
 	[Fact]
@@ -60,7 +57,7 @@ public class DevelopTests {
 		Assert.Equal(1, ma2Global.pref.neko_yoroi_level);
 	}
 
-	[Fact(Skip = "needs map_000_001 from the map data branch")]
+	[Fact]
 	public void MapTestPlaysTheChosenMapAndReturnsHere() {
 		var s = new Session("scn_develop");
 		Assert.Contains("scene: scn_map", s.Do("call b_Map_Next", "call b_Map_Test", "wait 1"));

@@ -43,10 +43,9 @@ public class MapTests {
 	[Fact]
 	public void EnteringAJobShowsItsMissionCountersRadarAndTheCat() {
 		var s = new Session("scn_castle");
-		s.Do("call works_show", "wait 0.5", "call works_tap_1", "call works_go");
+		s.Do("call works_show", "wait 0.5", "call works_tap_1", "call works_go", "wait 0.5");
 		var state = GameObject.Find("neko_dungeon").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0);
 		Assert.Equal(Animator.StringToHash("Base Layer.E_idle"), state.fullPathHash);   // facing east
-		s.Do("wait 0.5");
 		string ui = s.Do("ui");
 		foreach (string l in new[] { "label MissionLabel1: 夜の日本橋を見回り、奥の番所へ行け！", "label tx_yaruki: 100",
 				"label tx_key1: 0", "label tx_key2: 0", "label tx_coin: 0", "label tx_spow: 40", "sprite L_22: radar_15", "sprite L_42: goal" })

@@ -1,9 +1,31 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Player;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: FreshStart]
+
+/// <summary>Each test begins as a fresh start of the program: the game's static fields as they were
+/// when it was loaded. Within a test they carry over between sessions, as in one run of the game.</summary>
+[AttributeUsage(AttributeTargets.Assembly)]
+public class FreshStartAttribute : Xunit.Sdk.BeforeAfterTestAttribute {
+	static Dictionary<FieldInfo, object> at_start;
+
+	[System.Runtime.CompilerServices.ModuleInitializer]
+	internal static void Remember() => at_start = typeof(ma2Global).Assembly.GetTypes()
+		.Where(t => !t.ContainsGenericParameters)
+		.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+		.Where(f => !f.IsLiteral && !f.IsInitOnly)
+		.ToDictionary(f => f, f => f.GetValue(null) is Array a ? a.Clone() : f.GetValue(null));
+
+	public override void Before(MethodInfo test) {
+		foreach (var (f, v) in at_start) f.SetValue(null, v is Array a ? a.Clone() : v);
+	}
+}
 
 /// <summary>The player started on a scene with its own save file, driven by typed commands.</summary>
 public class Session {

@@ -91,8 +91,9 @@ public class TitleTests {
 
 	[Fact]
 	public void GameClearTextsEndOnTheTitle() {
+		var title = new Session("scn_title");
 		ma2Global.m_desc_mode = ma2Global.DescMode.game_clear;
-		var s = new Session("scn_desc");
+		var s = new Session("scn_desc", title.PrefsFile);
 		Assert.Contains("見事じゃ！", s.Do("ui"));
 		Assert.DoesNotContain("scene:", s.Do(Pages(9)));
 		Assert.Contains("scene: scn_title", s.Do("call next_btn"));

@@ -69,8 +69,8 @@ namespace UnityEngine
 
         // A set trigger is taken on the next animator update from a resting (idle) state, else when the state
         // has played its length (as a transition with exit time); a state that has played its length without
-        // a trigger moves to its next state (idle unless nextStates says otherwise; a state that is its own
-        // next state loops).
+        // a trigger moves to its next state (idle unless nextStates says otherwise; an idle state, or a state
+        // that is its own next state, loops).
         internal void Tick(float dt)
         {
             if (triggers.Count > 0 && state.Contains("idle"))
@@ -88,7 +88,7 @@ namespace UnityEngine
             if (played >= StateLength && triggers.Count > 0) TakeTrigger();
             else if (played >= StateLength)
             {
-                string next = nextStates.TryGetValue(state, out var n) ? n : "idle";
+                string next = nextStates.TryGetValue(state, out var n) ? n : state.Contains("idle") ? state : "idle";
                 if (next != state) Enter(next);
             }
         }
