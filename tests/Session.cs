@@ -41,8 +41,6 @@ public class Session {
 
 	public string PrefsFile { get; }
 
-	public string Output => output.ToString();
-
 	/// <summary>Runs the commands and returns what they printed.</summary>
 	public string Do(params string[] lines) {
 		int from = output.GetStringBuilder().Length;

@@ -62,7 +62,6 @@ namespace UnityEngine
         static System.Random generator = new System.Random();
         public static float value => (float)generator.NextDouble();
         public static int Range(int min, int max) => max <= min ? min : generator.Next(min, max);
-        public static float Range(float min, float max) => min + (max - min) * value;
         public static void InitState(int seed) => generator = new System.Random(seed);
     }
 
