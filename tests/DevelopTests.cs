@@ -44,7 +44,7 @@ public class DevelopTests {
 		var s = new Session("scn_develop");
 		Assert.Contains("label g_monster_ix: 5", s.Do("call b_up", "ui"));
 		Assert.Contains("label g_monster_ix: 1", s.Do(Times(6, "call b_down").Append("ui").ToArray()));
-		Assert.Contains("label g_monster_name: 九尾の狐", s.Do(Times(40, "call b_up").Append("ui").ToArray()));
+		Assert.Contains("label g_monster_name: 八岐大蛇", s.Do(Times(60, "call b_up").Append("ui").ToArray()));
 		string ui = s.Do(Times(40, "call b_neko_up").Append("ui").ToArray());
 		Assert.Contains("label g_neko_level: 30", ui);
 		Assert.Contains("label g_neko_param: ap:", ui);
