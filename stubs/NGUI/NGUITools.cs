@@ -35,6 +35,5 @@ public static class UICamera
 			if (mCamera == null) mCamera = new GameObject("UICamera").AddComponent<Camera>();
 			return mCamera;
 		}
-		set => mCamera = value;
 	}
 }

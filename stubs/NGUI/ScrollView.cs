@@ -10,15 +10,13 @@ public class UIPanel : MonoBehaviour
 
 public class UIScrollView : MonoBehaviour
 {
-	public enum Movement { Horizontal, Vertical, Unrestricted }
-
-	public Movement movement = Movement.Horizontal;
 	public System.Action onStoppedMoving;
 	Vector3? mStart;
 	bool mMoved;
 
-	public bool canMoveHorizontally => movement != Movement.Vertical;
-	public bool canMoveVertically => movement != Movement.Horizontal;
+	// The game's one scroll view (the route) moves sideways.
+	public bool canMoveHorizontally => true;
+	public bool canMoveVertically => false;
 
 	void Awake() => mStart ??= transform.localPosition;
 

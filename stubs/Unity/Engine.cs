@@ -86,7 +86,6 @@ namespace UnityEngine
             Screen.height = 1136;
             Animator.Reset();
             Application.Reset();
-            Debug.Reset();
             PlayerPrefs.Reset();
             Resources.Reset();
         }

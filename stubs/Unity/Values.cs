@@ -103,9 +103,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static event Action<string> onLog;
-        public static void Log(object message) => onLog?.Invoke(message?.ToString());
-        internal static void Reset() => onLog = null;
+        public static void Log(object message) { }
     }
 
     public enum KeyCode { UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276 }
