@@ -53,9 +53,8 @@ public class BattleTests {
 
 	[Fact]
 	public void TheQuickerSideMovesFirst() {
-		// The same roll (0.43) gives the first move to the cat against a slow monster (quick 8),
-		// and to the monster against a fast one (quick 44): the chance is clamped to 0.3..0.7.
-		Assert.Contains("にゃんこの攻撃", Until(Battle(9, KARAKASA), "の攻撃"));
+		// The roll (0.43) that gives the first move to the cat against a slow monster (quick 8, above)
+		// gives it to the monster against a fast one (quick 44): the chance is clamped to 0.3..0.7.
 		Assert.Contains("九尾の狐の攻撃", Until(Battle(9, KYUBI), "の攻撃"));
 	}
 
@@ -147,7 +146,8 @@ public class BattleTests {
 		Assert.Contains("にゃんこのやる気が\\n31回復した！", Until(s, "回復した！"));
 		Assert.Contains("label \"100\"", s.Do("show g_neko_hp_label"));
 		Assert.Contains("label \"0\"", s.Do("show heal_label"));
-		Assert.Contains("disabled", NekoTurn(s) + s.Do("show b_heal"));
+		NekoTurn(s);
+		Assert.Contains("b_heal: active disabled", s.Do("show b_heal"));
 	}
 
 	[Fact]

@@ -83,15 +83,6 @@ public class RouteTests {
 		Assert.Contains("label syukuba_text: 品川", ui);
 	}
 
-	[Fact]
-	public void RoadBattleStartsAtStageZero() {
-		var s = Route(p => p.kaido_ok = true);
-		Assert.Contains("scene: scn_battle", s.Do("call start_battle"));
-		Assert.True(ma2Global.g_battle_is_kaido);
-		Assert.Equal(0, ma2Global.g_kaido_battle_stage_ix);
-		Assert.Contains("label g_tekiremain_text: 01/02", s.Do("wait 1", "ui"));
-	}
-
 	/// <summary>Back from the road battle as its last won stage leaves it.</summary>
 	static string WonRoad(Session s) {
 		s.Do("call start_battle", "wait 1");

@@ -7,6 +7,7 @@ public class TitleTests {
 	/// <summary>New game, tutorial to the last page, then the route marks the game as playing.</summary>
 	static Session NewGame() {
 		var s = new Session("scn_title");
+		Assert.Contains("b_start_continue: active disabled", s.Do("show b_start_continue"));
 		Assert.Contains("label desc_label: ここは花のお江戸", s.Do("call new_btn", "ui"));
 		Assert.Contains("scene: scn_route", s.Do(Pages(7).Append("scene").ToArray()));
 		Assert.True(ma2Global.pref.playing);
