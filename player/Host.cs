@@ -35,10 +35,40 @@ public class Host {
 		["m_btn_2_kaji_upgrade"] = "btn_2_kaji_upgrade", ["m_toucher"] = "Toucher",
 	};
 
+	/// <summary>Scene → the buttons that the code names and shows, hides or disables, each under the panel
+	/// that shows it, and the method its onClick calls: BUTTON or PANEL/.../BUTTON = METHOD.</summary>
+	static readonly Dictionary<string, string[]> Buttons = new() {
+		["scn_title"]   = S("b_start_new=new_btn b_start_continue=start_btn b_credit=credit_btn b_desc=desc_btn " +
+			"DbugReturnToDevelop=b_return_to_develop_scene m_credit_bg/credit_bgm=b_bgm_onoff m_credit_bg/credit_se=b_se_onoff"),
+		["scn_route"]   = S("DbugReturnToDevelop=b_return_to_develop_scene m_b_battle=start_battle m_b_work=start_work " +
+			"m_confirm_message_panel/m_confirm_b_money=player_choose_money m_confirm_message_panel/m_confirm_b_movie=player_choose_movie " +
+			"m_confirm_message_panel/m_confirm_b_cancel=player_choose_cancel m_confirm_message_panel/m_confirm_b_ok=close_network_error_dialog"),
+		["scn_castle"]  = S("DbugReturnToDevelop=b_return_to_develop_scene add_floor=add_castle_floor " +
+			"m_ConfirmExtendCover/Msg_panel/Msg_Yes=ConfirmExtendDoit m_btn_1_work=works_show m_btn_2_kaji=show_buki_list " +
+			"btn_2_kaji_upgrade=show_buki_list m_btn_3_mon=Tap_Bottom_Button_Monster m_btn_4_status=status_show " +
+			"m_btn_5_itemlist=item_list_show m_works_cover/btn_1=works_tap_1 m_works_cover/btn_2=works_tap_2 " +
+			"m_mon_cover/mon_helper_btn=mon_to_helper_button m_mon_cover/mon_helper_remove_btn=mon_helper_remove_button " +
+			"m_buki_cover/mon_up=buki_b_do_up m_buki_cover/Tab1=buki_list_tab_1 m_buki_cover/Tab2=buki_list_tab_2 " +
+			"m_buki_cover/Tab3=buki_list_tab_3 m_buki_cover/Tab4=buki_list_tab_4 m_help_list_cover/Tab1=help_list_tab_1 " +
+			"m_help_list_cover/Tab2=help_list_tab_2 m_help_list_cover/Tab3=help_list_tab_3 m_help_list_cover/Tab4=help_list_tab_4 " +
+			"m_item_list_cover/Tab1=item_list_tab_1 m_item_list_cover/Tab3=item_list_tab_3"),
+		["scn_map"]     = S("btn_recover=tap_recover_button message_panel/Msg_Yes=yes_btn message_panel/Msg_No=no_btn " +
+			"Deb-SPow+10=spow_plus10_for_debug Deb-TemaEnd=finish_job_now_for_debug"),
+		["scn_battle"]  = S("DbugReturnToDevelop=b_return_to_develop_scene debug_kaidou_end=debug_kaidou_finish " +
+			"g_OK_button=click_ok_button g_Retry_button=click_retry_button g_no_retry_button=click_akirame_button " +
+			"g_Akirameru_button=click_akirame_button g_AddRoom_button=click_add_room_button b_run=tap_on_run_btn " +
+			"b_heal=tap_on_heal_btn b_helper=tap_on_help_btn m_pause_button=b_pause " +
+			"g_helper_window/g_helper_attack_btn=tap_on_helper_attack_button g_helper_window/g_helper_return_btn=tap_on_helper_return_button " +
+			"g_helper_window/g_helper_h1=tap_on_helper_1_button g_helper_window/g_helper_h2=tap_on_helper_2_button " +
+			"g_helper_window/g_helper_h3=tap_on_helper_3_button g_helper_window/g_helper_h4=tap_on_helper_4_button " +
+			"g_helper_window/g_helper_h5=tap_on_helper_5_button"),
+	};
+
 	static Action<string, string> dialog_hook;
 
 	readonly TextWriter output;
 	readonly List<Component> created = new();
+	readonly Dictionary<GameObject, string> wired = new();
 	int errors_seen;
 	bool loaded;
 
@@ -90,6 +120,16 @@ public class Host {
 			var go = new GameObject(name);
 			go.SetActive(false);
 			made.Add(go.AddComponent(t));
+		}
+		wired.Clear();
+		foreach (string button in Buttons.GetValueOrDefault(scene.name, S(""))) {
+			string[] path = button.Split('=')[0].Split('/');
+			string method = button.Split('=')[1];
+			var at = GameObject.Find(path[0]).transform;
+			foreach (string child in path.Skip(1)) at = at.Find(child);
+			var target = (MonoBehaviour)made.First(c => c.GetType().GetMethod(method, Type.EmptyTypes) != null);
+			at.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
+			wired[at.gameObject] = method;
 		}
 		foreach (var c in made)
 			foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -155,6 +195,11 @@ public class Host {
 		GameObject go;
 		switch (a[0]) {
 		case "call":
+			var buttons = wired.Where(w => w.Key != null && w.Value == a[1]).Select(w => w.Key).ToList();
+			if (buttons.Count > 0 && buttons.All(b => Refusal(b) != null)) {
+				foreach (var b in buttons) W(Refusal(b));
+				break;
+			}
 			foreach (var c in created.Where(x => x != null)) {
 				var m = c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
 					.FirstOrDefault(x => x.Name == a[1] && x.GetParameters().Length == a.Length - 2);
@@ -216,6 +261,8 @@ public class Host {
 					if (l.enabled && !string.IsNullOrEmpty(l.text)) W("label " + o.name + ": " + Esc(l.text));
 				foreach (var sp in o.GetComponents<UISprite>())
 					if (sp.enabled && !string.IsNullOrEmpty(sp.spriteName)) W("sprite " + o.name + ": " + sp.spriteName);
+				if (wired.TryGetValue(o, out string calls))
+					W("button " + o.name + ": " + calls + (One<UIButton>(o).isEnabled ? " enabled" : " disabled"));
 			}
 			break;
 		case "scene":
@@ -234,12 +281,18 @@ public class Host {
 		return go;
 	}
 
-	bool Tappable(GameObject go) {
+	/// <summary>Why the user cannot tap the object, or null when they can.</summary>
+	static string Refusal(GameObject go) {
 		var b = One<UIButton>(go);
-		if (!go.activeInHierarchy) W(go.name + " is hidden and cannot be tapped");
-		else if (b != null && !b.isEnabled) W(go.name + " is disabled");
-		else return true;
-		return false;
+		if (!go.activeInHierarchy) return go.name + " is hidden and cannot be tapped";
+		if (b != null && !b.isEnabled) return go.name + " is disabled";
+		return null;
+	}
+
+	bool Tappable(GameObject go) {
+		string refusal = Refusal(go);
+		if (refusal != null) W(refusal);
+		return refusal == null;
 	}
 
 	void Click(GameObject go) {
