@@ -177,7 +177,9 @@ public class BattleTests {
 	/// <summary>Wins at the cat's next turn: the debug button drops the monster's yaruki to 0 and the cat attacks.</summary>
 	static string Win(Session s) {
 		NekoTurn(s);
-		s.Do("call b_return_to_develop_scene", "call tap_on_attack_area");
+		ma2Global.teki_bp.yaruki = 1;   // worn down by the turns before
+		ma2Global.ac[1].center_pos = ma2Global.ac[0].center_pos;   // tapped as the circles meet
+		s.Do("call tap_on_attack_area");
 		return Until(s, "を倒した");
 	}
 
@@ -258,9 +260,9 @@ public class BattleTests {
 		Until(s, "scene: scn_develop");
 	}
 
-	/// <summary>A road battle from the route of a fresh game (日本橋 → 品川, two stages).</summary>
+	/// <summary>A road battle from the route of a game that opened the road (日本橋 → 品川, two stages).</summary>
 	static Session Road(int seed) {
-		var s = new Session("scn_route");
+		var s = RouteTests.Route(p => p.kaido_ok = true);
 		UnityEngine.Random.InitState(seed);
 		s.Do("call start_battle", "wait 0.1");
 		return s;
@@ -306,11 +308,5 @@ public class BattleTests {
 		Until(s, "scene: scn_route");
 		Assert.False(ma2Global.final_battle_result_is_win);
 		Assert.Equal(0, ma2Global.pref.major_num);
-		s = Road(1);
-		NekoTurn(s);
-		s.Do("call debug_kaidou_finish", "call tap_on_attack_area");
-		Until(s, "active", "g_OK_button");
-		s.Do("call click_ok_button");
-		Assert.Contains("いざ、次の宿場へ！", Until(s, "次の宿場へ"));
 	}
 }

@@ -42,7 +42,7 @@ public class CastleTests {
 		Assert.Contains("mon2: active sprite icon_monster_007", s.Do("show mon2 1"));
 		Assert.Contains("mon1: hidden", s.Do("show mon1 1"));
 		Assert.Contains("pos (0, 990, 0)", s.Do("show floor_top"));
-		Assert.Contains("add_floor: active pos (272, 888, 0)", s.Do("show add_floor"));
+		Assert.Contains("add_floor: active enabled pos (272, 888, 0)", s.Do("show add_floor"));
 
 		Assert.Contains("pos (0, -488, 0)", s.Do("drag CastleScroller 0 10", "show castle_base"));
 		s.Do("drag CastleScroller 0 -10");
@@ -67,7 +67,7 @@ public class CastleTests {
 		Assert.Contains("label coin_text: 1,000", ui);
 		Assert.Contains("pos (0, 3230, 0)", s.Do("show floor_top"));
 		Assert.Contains("add_floor: hidden", s.Do("show add_floor"));
-		Assert.Contains("alpha 0 ", s.Do("call add_castle_floor", "wait 0.3", "show m_ConfirmExtendCover"));
+		Assert.Contains("add_floor is hidden and cannot be tapped", s.Do("call add_castle_floor"));
 	}
 
 	[Fact]
@@ -76,8 +76,10 @@ public class CastleTests {
 		var s = BackFromMap(0, true, 1);
 		ma2Global.pref.items[0] = 250;
 		Assert.Contains("Msg_Yes: active disabled", s.Do("call add_castle_floor", "show Msg_Yes"));
-		s.Do("call ConfirmExtendCancel", "wait 3", "call works_close");
-		Assert.Equal(350, ma2Global.pref.items[0]);
+		Assert.Contains("Msg_Yes is disabled", s.Do("call ConfirmExtendDoit", "wait 4"));
+		Assert.Equal(1, ma2Global.pref.cur_castle_floors);
+		Assert.Equal(350, ma2Global.pref.items[0]);   // the reward in, no floor paid
+		s.Do("call ConfirmExtendCancel", "call works_close");
 		Assert.Contains("Msg_Yes: active enabled", s.Do("call add_castle_floor", "show Msg_Yes"));
 	}
 
@@ -101,17 +103,17 @@ public class CastleTests {
 			foreach (int n in new[] { 3, 4, 7, 8, 10, 13 }) { ma2Utils.add_helper(n); p.mon_new[n] = 0; }
 		});
 		int Kids(string name) => GameObject.Find(name).transform.childCount;
-		Assert.Contains("tab_monster_b_on", s.Do("call Tap_Bottom_Button_Monster", "show Tab2"));
+		Assert.Contains("tab_monster_b_on", s.Do("call Tap_Bottom_Button_Monster", "show Tab2 1"));
 		Assert.Equal(6, Kids("Grid"));
 		s.Do("call help_list_tab_1");
 		Assert.Equal(0, Kids("Grid"));
 		s.Do("call help_list_tab_2", "tap m_mon_list_one_prefab(Clone) 0");
 		Assert.Contains("label \"ひとつ目小僧\"", s.Do("show mon_name"));
 		Assert.Contains("mon_helper_btn: active enabled", s.Do("show mon_helper_btn"));
-		for (int i = 0; i < 5; i++) s.Do("tap m_mon_list_one_prefab(Clone) 0", "call mon_to_helper_button");
+		for (int i = 0; i < 5; i++) s.Do("call mon_to_helper_button", "tap m_mon_list_one_prefab(Clone) 0");
 		Assert.Equal(5, Kids("HelperGrid"));
 		Assert.Equal(new[] { 3, 4, 7, 8, 10 }, ma2Global.pref.helpers);
-		Assert.Contains("label \"助っ人の空きがありません。", s.Do("tap m_mon_list_one_prefab(Clone) 0", "call mon_to_helper_button", "show mon_msg_text"));
+		Assert.Contains("label \"助っ人の空きがありません。", s.Do("call mon_to_helper_button", "show mon_msg_text"));
 		s.Do("call mon_info_close", "tap m_mon_list_one_prefab(Clone) 2");   // the head row's second: 化けだぬき
 		Assert.Contains("mon_helper_remove_btn: active enabled", s.Do("show mon_helper_remove_btn"));
 		s.Do("call mon_helper_remove_button");
@@ -165,7 +167,8 @@ public class CastleTests {
 		Assert.Contains("label st_name: にゃんこ", ui);
 		Assert.Contains("label st_shogo: 見習い浪人", ui);
 		Assert.Contains("label st_katana: 1", ui);
-		Assert.Contains("m_status_cover: hidden", s.Do("call status_b_close", "call works_show", "call status_show", "show m_status_cover"));
+		Assert.Contains("m_btn_4_status is disabled", s.Do("call status_b_close", "call works_show", "call status_show"));
+		Assert.Contains("m_status_cover: hidden", s.Do("show m_status_cover"));
 	}
 
 	[Fact]

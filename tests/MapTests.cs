@@ -21,7 +21,8 @@ public class MapTests {
 	/// <summary>The castle's works window: job button 1 or 2, then go.</summary>
 	static Session Castle(int button, string prefs = null) {
 		var s = new Session("scn_castle", prefs);
-		s.Do("call works_show", "wait 0.5", "call works_tap_" + button, "call works_go", "wait 0.5");
+		if (s.Do("show m_works_cover").Contains("hidden")) s.Do("call works_show");   // not opened on arrival
+		s.Do("wait 0.5", "call works_tap_" + button, "call works_go", "wait 0.5");
 		return s;
 	}
 
@@ -224,25 +225,40 @@ public class MapTests {
 	public void TheLastJobClearsTheGame() {
 		var s = new Session("scn_title");
 		ma2Global.pref.major_num = 54;
+		ma2Global.pref.neko_level = 30;   // grown on the way
 		for (int k = 0; k < 4; k++) ma2Global.pref.tema_end[54, k] = true;
 		ma2Global.save_pref();
 		ma2Global.nsd_tema = null;
 		s = Castle(2, s.PrefsFile);
 		Assert.Contains("九尾の狐を1匹成敗せよ！", s.Do("ui"));
-		s.Do("call finish_job_now_for_debug", "wait 2.5", "call yes_btn", "call close_got_items");
+		// Right through the rooms to the boss, winning the fights met on the way.
+		UnityEngine.Random.InitState(1);
+		for (int i = 0; i < 20 && !s.Do("key right", "wait 0.6", "click", "wait 0.6", "show Message").Contains("九尾の狐が相手じゃ！"); i++)
+			if (Scene() == "scn_battle") WinBattle(s);
+		s.Do("key up", "wait 1");
+		WinBattle(s);
+		Assert.Contains("見事じゃ…", s.Do("wait 2", "show Message"));
+		Assert.Contains("城に戻りますか？", s.Do("click", "wait 2", "show Message"));
+		s.Do("call yes_btn", "call close_got_items");
 		Assert.Contains("scene: scn_desc", s.Do("wait 3.5"));
 		Assert.Contains("scene: scn_title", s.Do(Times(10, "call next_btn")));
 	}
 
 	[Fact]
-	public void DebugButtonsFinishTheJobAndAddForce() {
-		var s = Map(0);
-		Assert.Contains("label tx_spow: 50", s.Do("call spow_plus10_for_debug", "ui"));
-		Assert.Contains("城に戻りますか？", s.Do("call finish_job_now_for_debug", "wait 2", "show Message"));
-		Assert.True(ma2Global.pref.get_flag(50));
+	public void ChoosingToStayAtTheFinishKeepsTheMapGoing() {
+		var s = new Session("scn_castle");
+		ma2Global.pref.tema_end[0, 0] = ma2Global.pref.tema_end[0, 1] = true;
+		s.Do("call works_show", "wait 0.5", "call works_tap_1", "call works_go", "wait 0.5");
+		Assert.Contains("Deb-TemaEnd is hidden and cannot be tapped", s.Do("call finish_job_now_for_debug"));
+		s.Do("key left", "wait 0.5", "key up", "wait 0.5");
+		s.Do(Times(3, "key right", "wait 0.9"));
+		s.Do(Times(2, "key right", "wait 0.5"));
+		Assert.Contains("城に戻りますか？", s.Do("key up", "wait 2", "show Message"));
 		s.Do("call no_btn", "wait 0.5");
 		Assert.Contains("m_spr_work_finished: hidden", s.Do("show m_spr_work_finished"));
-		Assert.Contains("pos (0, 6, 0)", s.Do("key up", "wait 0.5", "show neko_root"));
+		string before = s.Do("show neko_root");
+		Assert.NotEqual(before, s.Do("key down", "wait 0.5", "show neko_root"));
+		Assert.Equal("scn_map", Scene());
 	}
 
 	[Fact]
@@ -252,7 +268,10 @@ public class MapTests {
 		ma2Global.pref.spow = 10;
 		Assert.Contains("成敗フォースが満タンになったにゃ！", s.Do("key up", "wait 0.5", "key left", "wait 0.5", "show Message"));
 		Assert.Equal(65, ma2Global.pref.spow);
-		s.Do("click", "wait 1", "call finish_job_now_for_debug", "wait 2", "call no_btn", "wait 0.5");
+		s.Do("click", "wait 1");
+		ma2Global.pref.set_flag(300);   // the job's end: its boss beaten
+		Assert.Contains("城に戻りますか？", s.Do("wait 2", "show Message"));
+		s.Do("call no_btn", "wait 0.5");
 		ma2Global.pref.spow = 10;
 		s.Do("key left", "wait 0.5", "click", "wait 1");
 		Assert.Equal(65, ma2Global.pref.spow);   // only the stump stays once the job is done

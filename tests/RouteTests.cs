@@ -4,10 +4,13 @@ using UnityEngine;
 using Xunit;
 
 public class RouteTests {
-	/// <summary>The title's continue button into the route, after the test set the save's state.</summary>
-	static Session Route(System.Action<PlayerData> state) {
+	/// <summary>A saved game in the state the test sets, started again and continued into the route.</summary>
+	internal static Session Route(System.Action<PlayerData> state) {
 		var s = new Session("scn_title");
 		state(ma2Global.pref);
+		ma2Global.pref.playing = true;
+		ma2Global.save_pref();
+		s = new Session("scn_title", s.PrefsFile);
 		s.Do("call start_btn", "wait 0.2");
 		return s;
 	}

@@ -69,11 +69,11 @@ public class TitleTests {
 	}
 
 	[Fact]
-	public void AppsPageAtlasLineAndDevelopMenu() {
+	public void AppsPageAtlasLineAndNoDevelopButtonInRelease() {
 		var s = new Session("scn_title");
 		Assert.Contains("open url: http://midevo.example/apps/", s.Do("call b_midevo_appli"));
 		Assert.Contains("Setting texture to HD.\\nwidth = 640 height = 1136", s.Do("show AtlasMessage"));
-		Assert.Contains("scene: scn_develop", s.Do("call b_return_to_develop_scene"));
+		Assert.Contains("DbugReturnToDevelop is hidden and cannot be tapped", s.Do("call b_return_to_develop_scene"));
 	}
 
 	[Fact]
