@@ -29,10 +29,11 @@ public class Host {
 		["scn_develop"] = (S("ma2Global scn_develop_script"), S("")),
 	};
 
-	/// <summary>Field → object it is bound to, where the names differ.</summary>
+	/// <summary>Field → object it is bound to (PANEL/.../NAME), where the names or places differ.</summary>
 	static readonly Dictionary<string, string> Aliases = new() {
 		["m_scroll_panel"] = "m_scroll_view", ["m_work_cover"] = "m_works_cover",
 		["m_btn_2_kaji_upgrade"] = "btn_2_kaji_upgrade", ["m_toucher"] = "Toucher",
+		["m_debug_text"] = "DebugText", ["m_ConfirmExtendMessage"] = "m_ConfirmExtendCover/Msg_panel/m_ConfirmExtendMessage",
 	};
 
 	/// <summary>Scene → the buttons that the code names and shows, hides or disables, each under the panel
@@ -123,13 +124,11 @@ public class Host {
 		}
 		wired.Clear();
 		foreach (string button in Buttons.GetValueOrDefault(scene.name, S(""))) {
-			string[] path = button.Split('=')[0].Split('/');
+			var at = At(button.Split('=')[0]);
 			string method = button.Split('=')[1];
-			var at = GameObject.Find(path[0]).transform;
-			foreach (string child in path.Skip(1)) at = at.Find(child);
 			var target = (MonoBehaviour)made.First(c => c.GetType().GetMethod(method, Type.EmptyTypes) != null);
-			at.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
-			wired[at.gameObject] = method;
+			at.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
+			wired[at] = method;
 		}
 		foreach (var c in made)
 			foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -142,6 +141,14 @@ public class Host {
 		created.AddRange(made);
 	}
 
+	/// <summary>The object at PANEL/.../NAME, made where the scene has none.</summary>
+	static GameObject At(string path) {
+		string[] names = path.Split('/');
+		var at = GameObject.Find(names[0]).transform;
+		foreach (string child in names.Skip(1)) at = at.Find(child);
+		return at.gameObject;
+	}
+
 	/// <summary>What the scene's inspector would have set in the field, or null to leave it.</summary>
 	static object Bind(FieldInfo f, List<Component> made) {
 		Type t = f.FieldType;
@@ -149,9 +156,9 @@ public class Host {
 		var mine = made.FirstOrDefault(c => c.GetType() == t);
 		if (mine != null) return mine;
 		string name = Aliases.TryGetValue(f.Name, out var alias) ? alias : f.Name;
-		if (t == typeof(GameObject)) return GameObject.Find(name);
+		if (t == typeof(GameObject)) return At(name);
 		if (!typeof(Component).IsAssignableFrom(t)) return Resources.Load(f.Name, t);
-		var go = GameObject.Find(name);
+		var go = At(name);
 		return go.GetComponents<Component>().FirstOrDefault(t.IsInstanceOfType) ?? go.AddComponent(t);
 	}
 
@@ -256,7 +263,7 @@ public class Host {
 			if ((go = Pick(a[1], a.Length > 2 ? int.Parse(a[2]) : 0)) != null) W(Describe(go));
 			break;
 		case "ui":
-			foreach (var o in Engine.AllObjects().Where(o => o.activeInHierarchy)) {
+			foreach (var o in Engine.AllObjects().Where(o => o.activeInHierarchy && !Faded(o))) {
 				foreach (var l in o.GetComponents<UILabel>())
 					if (l.enabled && !string.IsNullOrEmpty(l.text)) W("label " + o.name + ": " + Esc(l.text));
 				foreach (var sp in o.GetComponents<UISprite>())
@@ -285,8 +292,17 @@ public class Host {
 	static string Refusal(GameObject go) {
 		var b = One<UIButton>(go);
 		if (!go.activeInHierarchy) return go.name + " is hidden and cannot be tapped";
+		if (Faded(go)) return go.name + " is faded out and cannot be tapped";
 		if (b != null && !b.isEnabled) return go.name + " is disabled";
 		return null;
+	}
+
+	/// <summary>Off the screen as NGUI has it: its own alpha or a parent's is below 0.001 (a widget's alpha,
+	/// else the value its TweenAlpha holds).</summary>
+	static bool Faded(GameObject go) {
+		for (var t = go.transform; t != null; t = t.parent)
+			if ((One<UIRect>(t.gameObject)?.alpha ?? One<TweenAlpha>(t.gameObject)?.value ?? 1f) < 0.001f) return true;
+		return false;
 	}
 
 	bool Tappable(GameObject go) {

@@ -59,8 +59,10 @@ public class CastleTests {
 		Assert.Contains("label \"増築には 19,000両必要です\"", s.Do("call add_castle_floor", "show m_ConfirmExtendMessage"));
 		Assert.Contains("Msg_Yes: active enabled", s.Do("show Msg_Yes"));
 		Assert.Contains("alpha 0 ", s.Do("call ConfirmExtendCancel", "wait 0.3", "show m_ConfirmExtendCover"));
+		Assert.Contains("Msg_Yes is faded out and cannot be tapped", s.Do("call ConfirmExtendDoit", "wait 4"));
+		Assert.Equal((18, 20000), (ma2Global.pref.cur_castle_floors, ma2Global.pref.items[0]));
 
-		s.Do("call add_castle_floor", "call ConfirmExtendDoit", "wait 2");
+		s.Do("call add_castle_floor", "wait 0.3", "call ConfirmExtendDoit", "wait 2");
 		Assert.Equal(18, ma2Global.pref.cur_castle_floors);
 		string ui = s.Do("wait 2", "ui");
 		Assert.Equal(19, Count(ui, "sprite floor_number:"));
