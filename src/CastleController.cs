@@ -579,10 +579,12 @@ public class CastleController : MonoBehaviour {
 
 
     /// <summary>
-    /// No coin check is made here; it relies on Yes being disabled in add_castle_floor.
+    /// No coin check is made here; it relies on Yes being disabled in add_castle_floor. Yes is
+    /// disabled once tapped, so a second tap during the fade-out adds no second floor.
     /// </summary>
     public void ConfirmExtendDoit() {
 
+        m_ConfirmExtendCover.transform.Find("Msg_panel").Find("Msg_Yes").GetComponent<UIButton>().isEnabled = false;
 
 
         StartCoroutine (do_extend_floor ());

@@ -3128,7 +3128,7 @@ public class MapController : MonoBehaviour {
         if ( walking_now ){
             return ;
         }
-        if ( npc_shown || wait_msg_simple_touch){
+        if ( npc_shown || wait_msg_simple_touch || tre_getting){
             return;
         }
         if ( this.m_status_cover.activeSelf){
@@ -3152,7 +3152,7 @@ public class MapController : MonoBehaviour {
         if ( this.wait_for_execute_battle ){
             return;
         }
-        if ( npc_shown || wait_msg_simple_touch){
+        if ( npc_shown || wait_msg_simple_touch || tre_getting){
             return;
         }
         if ( this.m_status_cover.activeSelf){
@@ -3176,7 +3176,7 @@ public class MapController : MonoBehaviour {
         if ( this.wait_for_execute_battle ){
             return;
         }
-        if ( npc_shown || wait_msg_simple_touch){
+        if ( npc_shown || wait_msg_simple_touch || tre_getting){
             return;
         }
         if ( this.m_status_cover.activeSelf){
@@ -3201,7 +3201,7 @@ public class MapController : MonoBehaviour {
         if ( this.wait_for_execute_battle ){
             return;
         }
-        if ( npc_shown || wait_msg_simple_touch){
+        if ( npc_shown || wait_msg_simple_touch || tre_getting){
             return;
         }
         if ( this.m_status_cover.activeSelf){

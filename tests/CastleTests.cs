@@ -62,7 +62,8 @@ public class CastleTests {
 		Assert.Contains("Msg_Yes is faded out and cannot be tapped", s.Do("call ConfirmExtendDoit", "wait 4"));
 		Assert.Equal((18, 20000), (ma2Global.pref.cur_castle_floors, ma2Global.pref.items[0]));
 
-		s.Do("call add_castle_floor", "wait 0.3", "call ConfirmExtendDoit", "wait 2");
+		// A second tap on Yes while the cover fades out is refused.
+		Assert.Contains("Msg_Yes is disabled", s.Do("call add_castle_floor", "wait 0.3", "call ConfirmExtendDoit", "call ConfirmExtendDoit", "wait 2"));
 		Assert.Equal(18, ma2Global.pref.cur_castle_floors);
 		string ui = s.Do("wait 2", "ui");
 		Assert.Equal(19, Count(ui, "sprite floor_number:"));

@@ -169,8 +169,9 @@ public class MapTests {
 	public void AChestGivesItsCoinsAndMaterials() {
 		var s = Map(3, seed: 5);
 		Assert.Contains("item_5: active sprite tre_001", s.Do("show item_5"));
-		string seen = s.Do("key down");
+		string seen = s.Do("key down", "wait 0.3", "key left");   // no walking while the chest opens
 		for (int i = 0; i < 30; i++) seen += s.Do("wait 0.2", "show Message");
+		Assert.Contains("pos (0, -74, 0)", s.Do("show neko_root"));
 		Assert.Contains("50両手に入れた！", seen);
 		Assert.Contains("エドヒノキを1個手に入れた！", seen);   // tre_ratio_materials[0] is 0.6
 		Assert.Equal(1, ma2Global.pref.items[11]);
