@@ -2160,7 +2160,7 @@ IEnumerator helper_attack() {
         if (ma2Global.teki_bp.ap < 0) {
             ma2Global.teki_bp.ap = 0;
         }
-        show_msg(ma2Global.mc_monsters.inner[helper_mon_ix].teki_name
+        show_msg(ma2Global.mc_monsters.inner[mon_ix].teki_name
             + "の攻撃力が\n"
             + ((int)(ma2Global.mc_monsters.inner[helper_mon_ix].sa_down_neko_ap * 100)).ToString()
             + "%低下した！", true);
@@ -2176,7 +2176,7 @@ IEnumerator helper_attack() {
         if (ma2Global.teki_bp.dp < 0) {
             ma2Global.teki_bp.dp = 0;
         }
-        show_msg(ma2Global.mc_monsters.inner[helper_mon_ix].teki_name
+        show_msg(ma2Global.mc_monsters.inner[mon_ix].teki_name
             + "の防御力が\n"
             + ((int)(ma2Global.mc_monsters.inner[helper_mon_ix].sa_down_neko_dp * 100)).ToString()
             + "%低下した！", true);

@@ -35,7 +35,8 @@ public class Flicker : MonoBehaviour {
 			dragging = true;
 			drag_start_point = UICamera.lastEventPosition;
 			// A release more than 0.2 s after the press is not a flick, because FlickOff clears
-			// dragging.
+			// dragging. An earlier press's FlickOff is cancelled first.
+			CancelInvoke("FlickOff");
 			Invoke("FlickOff",0.2f);
 		}else{
 			if( dragging ){

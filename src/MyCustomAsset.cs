@@ -7,9 +7,11 @@ public class MyCustomAsset : ScriptableObject {
 }
 
  /// <summary>
- /// Holds the same movement fields as one c1_ or c2_ set in MC_MonstersInnerClass.
+ /// Holds the same movement fields as one c1_ or c2_ set in MC_MonstersInnerClass. Serializable, so
+ /// the entries are stored inside the asset.
  /// </summary>
- public class MyCustomAssetInnerClass : ScriptableObject {
+ [System.Serializable]
+ public class MyCustomAssetInnerClass {
 
 	public int ix;							// 敵キャラ番号
 	public ma2Global.CircleMove mode;			// 移動形

@@ -587,6 +587,7 @@ public class scn_develop_script : MonoBehaviour {
 			ma2Global.pref.start_new_map(map.major_num , map.minor_num);
 			SceneManager.LoadScene("scn_map");
 		}
+		www.Dispose();
 	}
 
 	public void		map_test_via_ftp()

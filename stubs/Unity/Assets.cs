@@ -89,5 +89,8 @@ namespace UnityEngine
         public bool isDone => request.Wait((int)(Engine.FrameTime * 1000));
         public string error => request.IsCompleted ? failure : null;
         public string text => request.IsCompleted ? body ?? "" : "";
+
+        // The response is read whole in the constructor's task; nothing else is held.
+        public void Dispose() { }
     }
 }

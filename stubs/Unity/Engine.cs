@@ -151,6 +151,9 @@ namespace UnityEngine
         internal static void AddInvoke(MonoBehaviour owner, string method, float delay) =>
             invokes.Add(new Call { owner = owner, method = method, frame = frame, due = Time.now + delay });
 
+        internal static void CancelInvoke(MonoBehaviour owner, string method) =>
+            invokes.RemoveAll(c => c.owner == owner && c.method == method);
+
         internal static void QueueDestroy(Object obj, float delay) => destroys.Add((obj, Time.now + delay));
 
         static void DueDestroys()

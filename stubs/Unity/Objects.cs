@@ -187,6 +187,7 @@ namespace UnityEngine
 
         public void StartCoroutine(IEnumerator routine) => Engine.StartRoutine(this, routine);
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
+        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
         public static void print(object message) => Debug.Log(message);
     }
 
