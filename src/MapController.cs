@@ -104,14 +104,14 @@ public class MapController : MonoBehaviour {
     private const string itemname_big_byobu = "str_019";
     private const string itemname_shadow = "str_015";
     private const string itemname_takarabako = "tre_001";
-    private const string itemname_opned_takarabako = "tre_002";
+    private const string itemname_opened_takarabako = "tre_002";
     private const int K_MAX_RANDOM_ITEMS = 10;
 
     private const int K_blk_root_center_y = -50;
     private const int K_FLOOR_WIDTH = 5;
     private const int K_FLOOR_CENTER_X = -160;
     private const int K_FLOOR_CENTER_Y = -234;
-    private const int K_FLOOR_GLID = 80;
+    private const int K_FLOOR_GRID = 80;
 
     public GameObject m_status_cover;
 
@@ -128,13 +128,13 @@ public class MapController : MonoBehaviour {
 
     public GameObject m_spr_work_finished;
 
-    private bool m_now_finish_sequenst = false;
+    private bool m_now_finish_sequence = false;
     private bool m_player_wants_back_to_castle = false;
     private bool m_player_wants_no_back_to_castle = false;
 
     public GameObject m_bg_cover_for_buttons;
 
-    private GameObject m_tresure_item;
+    private GameObject m_treasure_item;
 
     private CameraFade CameraFadeScript;
     private GameObject blk_root;
@@ -143,13 +143,13 @@ public class MapController : MonoBehaviour {
 
     private GameObject[] anim_main;
     private GameObject[] anim_sub;
-    private GameObject[,] lader_obj;
-    private GameObject lader_root;
+    private GameObject[,] radar_obj;
+    private GameObject radar_root;
     private GameObject m_btn_recover;
 
     private UILabel mission_label_1;
     private UILabel mission_label_2;
-    private GameObject mission_windiow;
+    private GameObject mission_window;
 
 
     private UISprite spr_yaruki_bar;
@@ -203,8 +203,8 @@ public class MapController : MonoBehaviour {
     private int random_tre_box_x;
     private int random_tre_box_y;
 
-    private int n_free_glids;
-    private Point[] free_glid_memo;
+    private int n_free_grids;
+    private Point[] free_grid_memo;
 
     private bool now_walking_for_player_command;
 
@@ -355,7 +355,7 @@ public class MapController : MonoBehaviour {
         now_walking_for_player_command = false;
         m_touch_request = false;
         m_open_status_request = false;
-        m_now_finish_sequenst = false;
+        m_now_finish_sequence = false;
         m_player_wants_back_to_castle = false;
         m_dynamic_object_appearance_request = false;
 
@@ -367,9 +367,9 @@ public class MapController : MonoBehaviour {
 
         wait_for_execute_battle = false;
 
-        m_tresure_item = GameObject.Find("tresure_item");
+        m_treasure_item = GameObject.Find("tresure_item");
 
-        mission_windiow = GameObject.Find("Mission window");
+        mission_window = GameObject.Find("Mission window");
         mission_label_1 = GameObject.Find("MissionLabel1").GetComponent<UILabel>();
         mission_label_2 = GameObject.Find("MissionLabel2").GetComponent<UILabel>();
 
@@ -400,8 +400,7 @@ public class MapController : MonoBehaviour {
             }
             mission_label_2.text = ma2Global.pref.special_flag_for_win_battle_counter.ToString() + " / " + ma2Global.nsd_map.special_flag_for_win_battle_counter.ToString();
         }else if ( ma2Global.nsd_map.special_flag_for_get_item_counter > 0){
-            int item_number = ma2Global.nsd_map.special_flag_for_get_item_target_item_number;
-            switch ( item_number ){
+            switch ( ma2Global.nsd_map.special_flag_for_get_item_target_item_number ){
             // Target 0 uses a different counter word from every other item.
             case 0:
                 mission_label_1.text = ma2Text.get_item_name((ma2Global.nsd_map.special_flag_for_get_item_target_item_number)) + "を" + ma2Global.nsd_map.special_flag_for_get_item_counter.ToString() + "両集めろ！";
@@ -461,9 +460,9 @@ public class MapController : MonoBehaviour {
     /// start at values that cannot match, so the first frame writes everything.
     /// </summary>
     private void update_top_info(){
-        float f = ma2Global.neko_rec.bp.yaruki / ma2Global.neko_rec.bp.max_yaruki;
-        if ( this.ld_yaruki_ratio != f ){
-            this.spr_yaruki_bar.fillAmount = f;
+        float yaruki_ratio = ma2Global.neko_rec.bp.yaruki / ma2Global.neko_rec.bp.max_yaruki;
+        if ( this.ld_yaruki_ratio != yaruki_ratio ){
+            this.spr_yaruki_bar.fillAmount = yaruki_ratio;
         }
         if ( this.ld_yaruki != ma2Global.neko_rec.bp.yaruki){
             // Yaruki is truncated and zero-padded to three digits, for example 7.9 gives "007".
@@ -493,7 +492,7 @@ public class MapController : MonoBehaviour {
             this.tx_spow.text = ma2Global.pref.spow.ToString("#,0");
         }
 
-        this.ld_yaruki_ratio = f;
+        this.ld_yaruki_ratio = yaruki_ratio;
         this.ld_yaruki = ma2Global.neko_rec.bp.yaruki;
         this.ld_key1 = ma2Global.pref.n_blue_key;
         this.ld_key2 = ma2Global.pref.n_gold_key;
@@ -568,12 +567,12 @@ public class MapController : MonoBehaviour {
         animation_objects[item_ix].transform.parent = parent_obj.transform;
         animation_objects[item_ix].transform.localScale = new Vector3(568f, 568f, 568f);
         animation_objects[item_ix].transform.localPosition = new Vector3(
-            (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].x - 3) * K_FLOOR_GLID,
-            (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].y - 3) * K_FLOOR_GLID,
+            (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].x - 3) * K_FLOOR_GRID,
+            (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].y - 3) * K_FLOOR_GRID,
             0f
         );
-        GameObject script_obj = (GameObject)Resources.Load(prefab_file_name, typeof(GameObject));
-        GameObject son_obj = (GameObject)Instantiate(script_obj, animation_objects[item_ix].transform.position, animation_objects[item_ix].transform.rotation);
+        GameObject prefab_obj = (GameObject)Resources.Load(prefab_file_name, typeof(GameObject));
+        GameObject son_obj = (GameObject)Instantiate(prefab_obj, animation_objects[item_ix].transform.position, animation_objects[item_ix].transform.rotation);
         son_obj.transform.parent = (animation_objects[item_ix].transform);
 
         son_obj.layer = 5;
@@ -616,7 +615,7 @@ public class MapController : MonoBehaviour {
         GameObject[] animation_objects,
         bool active_now
     ){
-        GameObject spr =tg[9 + item_ix];
+        GameObject spr =tg[K_ITEM_0 + item_ix];
         bool active_flag = this.check_trigger(
             ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].trigger,
             ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].tri_tg
@@ -625,8 +624,8 @@ public class MapController : MonoBehaviour {
         active_flag = active_flag && !ma2Global.pref.is_item_broken(ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].item_id);
         if ( ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].item1_carpet){
             tg[K_ITEM_CARPET].transform.localPosition = new Vector3(
-                (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].x - 3) * K_FLOOR_GLID,
-                (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].y - 3) * K_FLOOR_GLID,
+                (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].x - 3) * K_FLOOR_GRID,
+                (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].y - 3) * K_FLOOR_GRID,
                 0f
             );
             tg[K_ITEM_CARPET].SetActive(true);
@@ -635,8 +634,8 @@ public class MapController : MonoBehaviour {
         set_item_loc_to(
             spr,
             new Vector3(
-                (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].x - 3) * K_FLOOR_GLID,
-                (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].y - 3) * K_FLOOR_GLID,
+                (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].x - 3) * K_FLOOR_GRID,
+                (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].y - 3) * K_FLOOR_GRID,
                 0f
             )
         );
@@ -662,11 +661,10 @@ public class MapController : MonoBehaviour {
                     animation_objects[item_ix].SetActive(false);
                     Destroy(animation_objects[item_ix]);
                     animation_objects[item_ix] = null;
-                }else{
                 }
             }
         }else if ( ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].item1_name.Equals(npc_name) ){
-            // Once the tema is finished, all NPCs except the type-4 one are hidden.
+            // Once the tema is finished, all NPCs except the kirikabu NPC (number 13) are hidden.
             if ( ma2Global.pref.get_flag(ma2Global.nsd_tema.tema[ma2Global.nsd_map.minor_num].end_flag) && !is_kirikabu(item_ix) ){
                 active_flag = false;
             }
@@ -684,8 +682,7 @@ public class MapController : MonoBehaviour {
                             ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].item1_val1
                         );
                     }else{
-                        string item_name = npc_name;
-                        string prefab_file_name = "dungeon/" + item_name +"/" + item_name +ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].item1_val1.ToString("D3");
+                        string prefab_file_name = "dungeon/" + npc_name +"/" + npc_name +ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].item1_val1.ToString("D3");
                         GameObject obj = this.create_anim_chara(
                                 tg[0],
                                 item_ix,
@@ -705,7 +702,6 @@ public class MapController : MonoBehaviour {
                     animation_objects[item_ix].SetActive(false);
                     Destroy(animation_objects[item_ix]);
                     animation_objects[item_ix] = null;
-                }else{
                 }
             }
         }else if ( this.is_item_gate(item_ix)){
@@ -774,8 +770,8 @@ public class MapController : MonoBehaviour {
                 set_item_name_and_size(spr, ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].item1_name);
             }
             spr.transform.localPosition = new Vector3(
-                (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].x - 3) * K_FLOOR_GLID,
-                (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].y - 3) * K_FLOOR_GLID,
+                (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].x - 3) * K_FLOOR_GRID,
+                (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].y - 3) * K_FLOOR_GRID,
                 0f
             );
 
@@ -798,8 +794,8 @@ public class MapController : MonoBehaviour {
                     spr, 
                     ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].item1_name,
                     new Vector3(
-                        (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].x - 3) * K_FLOOR_GLID,
-                        (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].y - 3) * K_FLOOR_GLID,
+                        (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].x - 3) * K_FLOOR_GRID,
+                        (ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].y - 3) * K_FLOOR_GRID,
                         0f
                     )
                 );
@@ -818,7 +814,6 @@ public class MapController : MonoBehaviour {
         }else{
             if ( spr.activeSelf ){
                 spr.SetActive(false);
-            }else{
             }
             // The second SetActive(false) always runs, whichever branch came before it.
             spr.SetActive(false);
@@ -830,9 +825,9 @@ public class MapController : MonoBehaviour {
     /// The goal room always shows, and other rooms show only after being visited. Off-map and empty
     /// cells are hidden.
     /// </summary>
-    private void make_lader(){
+    private void make_radar(){
         ma2Global.pref.enter_dngn(dngn_x, dngn_y);
-        this.lader_root.transform.localPosition = new Vector3(
+        this.radar_root.transform.localPosition = new Vector3(
             0f,
             0f,
             0f
@@ -854,11 +849,11 @@ public class MapController : MonoBehaviour {
                     }
                 }
 
-                ma2Utils.set_ngui_sprite_name_nosize(this.lader_obj[x,y] , spriteName);
+                ma2Utils.set_ngui_sprite_name_nosize(this.radar_obj[x,y] , spriteName);
                 if ( !spriteName.Equals("radar_none") ){
-                    this.lader_obj[x,y].SetActive(true);
+                    this.radar_obj[x,y].SetActive(true);
                 }else{
-                    this.lader_obj[x,y].SetActive(false);
+                    this.radar_obj[x,y].SetActive(false);
                 }
             }
         }
@@ -868,7 +863,7 @@ public class MapController : MonoBehaviour {
     /// Random-item cells use floor coordinates 0..4. The four doorway approach cells and the centre
     /// (2,2), where the cat starts, are never used.
     /// </summary>
-    private bool is_free_glid_for_rand_item(int x,int y){
+    private bool is_free_grid_for_rand_item(int x,int y){
         if ( x == 2 && y == 4 ){
             return false;
         }
@@ -907,20 +902,20 @@ public class MapController : MonoBehaviour {
     }
 
     /// <summary>
-    /// Fisher–Yates shuffle over the first n_free_glids entries, giving each order with equal
+    /// Fisher–Yates shuffle over the first n_free_grids entries, giving each order with equal
     /// chance. The caller then takes the last entry as a random free cell.
     /// </summary>
     private void shuffle_points(){
         System.Random rnd = new System.Random();
-        int n = this.n_free_glids;
+        int n = this.n_free_grids;
         while ( n > 1) {
             n--;
             // The range is inclusive of n, so an element may stay in place, which keeps the
             // shuffle unbiased.
             int k = rnd.Next(n + 1);  // 0 <= k <= n なる整数乱数：
-            Point tmp = free_glid_memo[k];
-            free_glid_memo[k] = free_glid_memo[n];
-            free_glid_memo[n] = tmp;
+            Point tmp = free_grid_memo[k];
+            free_grid_memo[k] = free_grid_memo[n];
+            free_grid_memo[n] = tmp;
         }
     }
 
@@ -944,7 +939,7 @@ public class MapController : MonoBehaviour {
         uirect.transform.localPosition = new Vector3(
             loc.x,
             loc.y 
-              + (uispriteData.height + uispriteData.paddingTop + uispriteData.paddingBottom - K_FLOOR_GLID ) 
+              + (uispriteData.height + uispriteData.paddingTop + uispriteData.paddingBottom - K_FLOOR_GRID ) 
                     / 2,
             loc.z
         );
@@ -971,7 +966,7 @@ public class MapController : MonoBehaviour {
         );
         uirect.transform.localPosition = new Vector3(
             loc.x,
-            loc.y + (uispriteData.height + uispriteData.paddingTop + uispriteData.paddingBottom - K_FLOOR_GLID) / 2,
+            loc.y + (uispriteData.height + uispriteData.paddingTop + uispriteData.paddingBottom - K_FLOOR_GRID) / 2,
             loc.z
         );
     }
@@ -1007,7 +1002,7 @@ public class MapController : MonoBehaviour {
             tg[ K_ITEM_0 + ix].SetActive(false);
         }
         tg[K_ITEM_TRE].SetActive(false);
-        m_tresure_item.SetActive(false);
+        m_treasure_item.SetActive(false);
         tg[K_ITEM_CARPET].SetActive(false);
 
         cur_action_item_ix = -1;
@@ -1015,21 +1010,21 @@ public class MapController : MonoBehaviour {
         // dngn_type values below 16 are ordinary rooms. Their side blocks follow the N/E/W/S bits
         // of dngn_type_link. Types 16 and 17 are the two corridor pictures and have no side
         // blocks.
-        if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type < K_ITEM_7 ){
+        if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type < 16 ){
             ma2Global.pref.latest_ground_pic = ma2Global.nsd_map.ground_pic;
             ma2Utils.set_ngui_sprite_name_and_size(tg[K_MAIN_BLOCK], "blk" + ma2Global.nsd_map.ground_pic.ToString("00") + "_0");
             tg[K_BLOCK_N].GetComponent<UISprite>().spriteName = "blk" + ma2Global.nsd_map.ground_pic.ToString("00") + "_n";
             tg[K_BLOCK_E].GetComponent<UISprite>().spriteName = "blk" + ma2Global.nsd_map.ground_pic.ToString("00") + "_e";
             tg[K_BLOCK_W].GetComponent<UISprite>().spriteName = "blk" + ma2Global.nsd_map.ground_pic.ToString("00") + "_w";
             tg[K_BLOCK_S].GetComponent<UISprite>().spriteName = "blk" + ma2Global.nsd_map.ground_pic.ToString("00") + "_s";
-            tg[K_BLOCK_N].SetActive(!((dngn_type_link[ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type] & K_LINK_N) == 0));
-            tg[K_BLOCK_E].SetActive(!((dngn_type_link[ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type] & K_LINK_E) == 0));
-            tg[K_BLOCK_W].SetActive(!((dngn_type_link[ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type] & K_LINK_W) == 0));
-            tg[K_BLOCK_S].SetActive(!((dngn_type_link[ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type] & K_LINK_S) == 0));
+            tg[K_BLOCK_N].SetActive((dngn_type_link[ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type] & K_LINK_N) != 0);
+            tg[K_BLOCK_E].SetActive((dngn_type_link[ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type] & K_LINK_E) != 0);
+            tg[K_BLOCK_W].SetActive((dngn_type_link[ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type] & K_LINK_W) != 0);
+            tg[K_BLOCK_S].SetActive((dngn_type_link[ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type] & K_LINK_S) != 0);
         }else{
-            if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type == K_ITEM_7 ){
+            if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type == 16 ){
                 ma2Utils.set_ngui_sprite_name_and_size(tg[K_MAIN_BLOCK], "blk" + ma2Global.nsd_map.ground_pic.ToString("00")  + "_16");
-            }else if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type == K_ITEM_8 ){
+            }else if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type == 17 ){
                 ma2Utils.set_ngui_sprite_name_and_size(tg[K_MAIN_BLOCK], "blk" + ma2Global.nsd_map.ground_pic.ToString("00")  + "_17");
             }
             tg[K_BLOCK_N].SetActive(false);
@@ -1058,7 +1053,7 @@ public class MapController : MonoBehaviour {
         this.tre_getting = false;
         
         
-        this.n_free_glids = 0;
+        this.n_free_grids = 0;
         bool tre_box_active_flag = false;
         // After a battle the chest is restored at the exact cell saved in ma2Global, so returning
         // does not re-roll or move it. Otherwise a new chest appears with a 30% chance, only while
@@ -1067,23 +1062,23 @@ public class MapController : MonoBehaviour {
         if ( ma2Global.prev_scene == ma2Global.MyScene.battle ){
             tre_box_active_flag = ma2Global.random_tre_box_exist;
             if ( tre_box_active_flag ){
-                this.n_free_glids = 1;
-                this.free_glid_memo[0].x = ma2Global.random_tre_box_x;
-                this.free_glid_memo[0].y = ma2Global.random_tre_box_y;
+                this.n_free_grids = 1;
+                this.free_grid_memo[0].x = ma2Global.random_tre_box_x;
+                this.free_grid_memo[0].y = ma2Global.random_tre_box_y;
             }
         }else{
             for(int x=1; x<=3; x++){
                 for(int y=1; y<=3; y++){
-                    if ( is_free_glid_for_rand_item(x,y)){
-                        this.free_glid_memo[this.n_free_glids].x = x;
-                        this.free_glid_memo[this.n_free_glids].y = y;
-                        this.n_free_glids++;
+                    if ( is_free_grid_for_rand_item(x,y)){
+                        this.free_grid_memo[this.n_free_grids].x = x;
+                        this.free_grid_memo[this.n_free_grids].y = y;
+                        this.n_free_grids++;
                     }
                 }
             }
             // Random.value < 0.3 gives a 30% chance per room entry.
             if (
-                this.n_free_glids > 0
+                this.n_free_grids > 0
                 && UnityEngine.Random.value < 0.3
                 && ma2Global.pref.tre_get_counter[ma2Global.nsd_map.major_num, ma2Global.nsd_map.minor_num] < ma2Global.nsd_map.tre_max
                 && ma2Global.pref.can_takarabako_place(dngn_x, dngn_y)
@@ -1098,10 +1093,10 @@ public class MapController : MonoBehaviour {
         if ( tre_box_active_flag ){
             this.shuffle_points();
 
-            // The chest takes the last shuffled cell and then decrements n_free_glids, so that
+            // The chest takes the last shuffled cell and then decrements n_free_grids, so that
             // cell is treated as used.
-            this.randitems[this.n_rand_items].x = this.free_glid_memo[this.n_free_glids - 1].x;
-            this.randitems[this.n_rand_items].y = this.free_glid_memo[this.n_free_glids - 1].y;
+            this.randitems[this.n_rand_items].x = this.free_grid_memo[this.n_free_grids - 1].x;
+            this.randitems[this.n_rand_items].y = this.free_grid_memo[this.n_free_grids - 1].y;
             // item_id -1 keeps the random chest out of the broken-item bookkeeping used for fixed
             // items.
             this.randitems[this.n_rand_items].item_id = -1;
@@ -1120,13 +1115,13 @@ public class MapController : MonoBehaviour {
             this.random_tre_box_y = this.randitems[this.n_rand_items].y;
 
             this.n_rand_items++;
-            this.n_free_glids--;
+            this.n_free_grids--;
         }
         // Fixed and random items share the 20 sprite slots item_0..item_19. Random items start
         // right after the fixed ones, and their count is cut so the total never passes 20.
         // Example: with 19 fixed items only 1 random item is shown.
-        if ( n_item + this.n_rand_items > 20 ){
-            this.n_rand_items = 20 - n_item;
+        if ( n_item + this.n_rand_items > K_MAX_ITEMS ){
+            this.n_rand_items = K_MAX_ITEMS - n_item;
         }
         // rand_item_spr_ix_from is recorded so that find_random_object and the chest coroutine can
         // map a random index back to its sprite slot.
@@ -1138,8 +1133,8 @@ public class MapController : MonoBehaviour {
             // offset of 1 between the two coordinate spaces. Example: random (2,2) and fixed (3,3)
             // both land at (0,0).
             tg[K_ITEM_0 + n_item].transform.localPosition = new Vector3(
-                (this.randitems[rand_ix].x - 2) * 80f,
-                (this.randitems[rand_ix].y - 2) * 80f,
+                (this.randitems[rand_ix].x - 2) * K_FLOOR_GRID,
+                (this.randitems[rand_ix].y - 2) * K_FLOOR_GRID,
                 0f
             );
 
@@ -1390,13 +1385,13 @@ public class MapController : MonoBehaviour {
             this.anim_sub[ix] = null;
         }
 
-        this.lader_obj = new GameObject[5,5];
+        this.radar_obj = new GameObject[5,5];
         for (int x=0; x<5; x++){
             for ( int y=0; y<5; y++){
-                this.lader_obj[x,y] = GameObject.Find("L_" + x.ToString("D1") + y.ToString("D1"));
+                this.radar_obj[x,y] = GameObject.Find("L_" + x.ToString("D1") + y.ToString("D1"));
             }
         }
-        this.lader_root = GameObject.Find("L_root");
+        this.radar_root = GameObject.Find("L_root");
 
 
         this.neko_delta_x = new int[4];
@@ -1419,17 +1414,17 @@ public class MapController : MonoBehaviour {
         {
             this.randitems[ix] = new NSD_Map.NSD_Item();
         }
-        this.n_free_glids = 0;
+        this.n_free_grids = 0;
         // 25 entries comfortably hold the at most 9 cells (x, y in 1..3) that setup_ground can
         // record.
-        this.free_glid_memo = new Point[K_ITEM_16];
+        this.free_grid_memo = new Point[25];
 
 
         // 猫
         this.neko_root = GameObject.Find("neko_root");
         this.neko_dngn = GameObject.Find("neko_dungeon");
         this.neko_animator = this.neko_dngn.GetComponent<Animator>();
-        this.set_neko_anim("E_idle");
+        this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_E_IDLE);
 
         // Without loaded map data the first map and tema are loaded and a new run is started, so
         // the scene can run on its own.
@@ -1450,7 +1445,7 @@ public class MapController : MonoBehaviour {
         this.dngn_map = new int[10,10];
         for(int x=0; x<10; x++){
             for(int y=0; y<10; y++){
-                // -1 marks a map cell with no room. next_map_exist and make_lader depend on it.
+                // -1 marks a map cell with no room. next_map_exist and make_radar depend on it.
                 dngn_map[x,y] = -1;
             }
         }
@@ -1491,7 +1486,7 @@ public class MapController : MonoBehaviour {
                 ma2Global.items_found_in_this_dngn[ix] = 0;
             }
             ma2Global.neko_exp_in_this_dngn = 0;
-            for(int ix = 0; ix < 5; ix++){
+            for(int ix = 0; ix < ma2Global.K_MAX_HELPERS; ix++){
                 ma2Global.mon_number_of_got_in_this_dngn[ix] = 0;
                 ma2Global.n_monsters_of_got_in_this_dngn[ix] = 0;
             }
@@ -1507,8 +1502,8 @@ public class MapController : MonoBehaviour {
         // called by hand to set the idle pose.
         TweenPosition.Begin(neko_root, 0f,
             new Vector3(
-                K_FLOOR_CENTER_X + neko_x * K_FLOOR_GLID,
-                K_FLOOR_CENTER_Y + neko_y * K_FLOOR_GLID,
+                K_FLOOR_CENTER_X + neko_x * K_FLOOR_GRID,
+                K_FLOOR_CENTER_Y + neko_y * K_FLOOR_GRID,
                 0f
             )
         );
@@ -1516,7 +1511,7 @@ public class MapController : MonoBehaviour {
         EventDelegate.Set(((TweenPosition)neko_root.GetComponent("TweenPosition")).onFinished, this.neko_tween_position_finished);
         this.setup_ground(main_blocks, anim_main);
         main_blocks[K_MAIN_BLOCK].SetActive(true);
-        this.make_lader();
+        this.make_radar();
         this.fadein_on_animation();
 
         // Must run after setup_ground, because it touches the monster's animation object in
@@ -1533,7 +1528,7 @@ public class MapController : MonoBehaviour {
         float rate = UnityEngine.Random.value;
         rate *= 100f;
         if (rate <= ma2Global.nsd_map.wm_ratio){
-            this.wm_walk_ratio = (float)20.0 / (float)100.0;
+            this.wm_walk_ratio = 20f / 100f;
         }else{
             this.wm_walk_ratio = 0f;
         }
@@ -1561,7 +1556,7 @@ public class MapController : MonoBehaviour {
 
         this.blk_root.transform.localPosition = new Vector3(
             0f,
-            (float)K_blk_root_center_y,
+            K_blk_root_center_y,
             0f
         );
         this.main_blocks[K_MAIN_BLOCK].transform.localPosition = new Vector3(
@@ -1589,7 +1584,7 @@ public class MapController : MonoBehaviour {
     /// The same TweenPosition component is reused. onFinished is replaced with Set rather than
     /// added to, so each slide fires exactly one callback: radar rebuild or room swap.
     /// </summary>
-    private void do_tween(GameObject obj, Vector3 fromPos, Vector3 toPos, float speed, bool is_lader){
+    private void do_tween(GameObject obj, Vector3 fromPos, Vector3 toPos, float speed, bool is_radar){
         TweenPosition tweener = (TweenPosition)obj.GetComponent("TweenPosition");
         if ( tweener == null){
             tweener = obj.AddComponent<TweenPosition>();
@@ -1597,8 +1592,8 @@ public class MapController : MonoBehaviour {
         tweener.from = fromPos;
         tweener.to = toPos;
         tweener.value = fromPos;
-        if ( is_lader ){
-            EventDelegate.Set(tweener.onFinished, this.make_lader);
+        if ( is_radar ){
+            EventDelegate.Set(tweener.onFinished, this.make_radar);
         }else{
             EventDelegate.Set(tweener.onFinished, this.scroll_finish);
         }
@@ -1617,39 +1612,39 @@ public class MapController : MonoBehaviour {
             this.blk_root,
             new Vector3(
                 0f,
-                (float)K_blk_root_center_y,
+                K_blk_root_center_y,
                 0f
             ),
             new Vector3(
-                (float)(0 + delta_x * 640),
-                (float)(K_blk_root_center_y + delta_y * 640),
+                delta_x * 640,
+                K_blk_root_center_y + delta_y * 640,
                 0f
             ),
-            (float)K_SCROLL_SPEED,
+            K_SCROLL_SPEED,
             false
         );
         if ( delta_x < 0 ){
             // Sliding the rooms east means the old radar column at x = 0 is about to leave the 5×5
-            // window, so it is hidden before the radar root tweens; make_lader rebuilds every cell
+            // window, so it is hidden before the radar root tweens; make_radar rebuilds every cell
             // when that tween finishes.
             for(int y = 0; y<5; y++){
-                this.lader_obj[0,y].SetActive(false);
+                this.radar_obj[0,y].SetActive(false);
             }
         }else if ( delta_x > 0 ){
             for(int y = 0; y<5; y++){
-                this.lader_obj[4,y].SetActive(false);
+                this.radar_obj[4,y].SetActive(false);
             }
         }else if ( delta_y < 0 ){
             for(int x = 0; x<5; x++){
-                this.lader_obj[x,0].SetActive(false);
+                this.radar_obj[x,0].SetActive(false);
             }
         }else if ( delta_y > 0 ){
             for(int x = 0; x<5; x++){
-                this.lader_obj[x,4].SetActive(false);
+                this.radar_obj[x,4].SetActive(false);
             }
         }
         do_tween(
-            this.lader_root,
+            this.radar_root,
             new Vector3(
                 0f,
                 0f,
@@ -1736,13 +1731,13 @@ public class MapController : MonoBehaviour {
         if ( ma2Global.nsd_map == null ){
             return;
         }
-        if ( neko_face == 2 ){
+        if ( neko_face == FACE_W ){
             this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_W_IDLE);
-        }else if ( neko_face == 1 ){
+        }else if ( neko_face == FACE_E ){
             this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_E_IDLE);
-        }else if ( neko_face == 3 ){
+        }else if ( neko_face == FACE_S ){
             this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_S_IDLE);
-        }else if ( neko_face == 0 ){
+        }else if ( neko_face == FACE_N ){
             this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_N_IDLE);
         }
         this.walking_now = false;
@@ -1768,13 +1763,13 @@ public class MapController : MonoBehaviour {
             int monster_number = ma2Global.nsd_map.wm[random_monster_ix];
 
 
-            if ( neko_face == 2 ){
+            if ( neko_face == FACE_W ){
                 this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_W_ENCOUNT);
-            }else if ( neko_face == 1 ){
+            }else if ( neko_face == FACE_E ){
                 this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_E_ENCOUNT);
-            }else if ( neko_face == 3 ){
+            }else if ( neko_face == FACE_S ){
                 this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_S_ENCOUNT);
-            }else if ( neko_face == 0 ){
+            }else if ( neko_face == FACE_N ){
                 this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_N_ENCOUNT);
             }
             this.wait_for_execute_battle = true;
@@ -1817,20 +1812,20 @@ public class MapController : MonoBehaviour {
             tweener = this.neko_root.AddComponent<TweenPosition>();
         }
         Vector3 fromPos = new Vector3(
-            K_FLOOR_CENTER_X + neko_x * K_FLOOR_GLID,
-            K_FLOOR_CENTER_Y + neko_y * K_FLOOR_GLID,
+            K_FLOOR_CENTER_X + neko_x * K_FLOOR_GRID,
+            K_FLOOR_CENTER_Y + neko_y * K_FLOOR_GRID,
             0f
         );
         this.neko_x += this.neko_delta_x[face];
         this.neko_y += this.neko_delta_y[face];
 
         if ( !simple_walk ){
-            this.neko_x -= this.neko_delta_x[face] * 5;
-            this.neko_y -= this.neko_delta_y[face] * 5;
+            this.neko_x -= this.neko_delta_x[face] * K_FLOOR_WIDTH;
+            this.neko_y -= this.neko_delta_y[face] * K_FLOOR_WIDTH;
         }
         Vector3 toPos = new Vector3(
-            K_FLOOR_CENTER_X + neko_x * K_FLOOR_GLID,
-            K_FLOOR_CENTER_Y + neko_y * K_FLOOR_GLID,
+            K_FLOOR_CENTER_X + neko_x * K_FLOOR_GRID,
+            K_FLOOR_CENTER_Y + neko_y * K_FLOOR_GRID,
             0f
         );
         tweener.from = fromPos;
@@ -1842,25 +1837,25 @@ public class MapController : MonoBehaviour {
             TweenPosition.Begin(neko_root, K_SCROLL_SPEED, toPos);
         }
 
-        if ( neko_face == 2 ){
+        if ( neko_face == FACE_W ){
             this.set_neko_anim("W_walk");
-        }else if ( neko_face == 1 ){
+        }else if ( neko_face == FACE_E ){
             this.set_neko_anim("E_walk");
-        }else if ( neko_face == 3 ){
+        }else if ( neko_face == FACE_S ){
             this.set_neko_anim("S_walk");
-        }else if ( neko_face == 0 ){
+        }else if ( neko_face == FACE_N ){
             this.set_neko_anim("N_walk");
         }
     }
 
     /// <summary>
-    /// item1_val1 14 (the value of K_ITEM_4) marks the one NPC that stays after the tema ends.
+    /// item1_val1 13 marks the one NPC (the kirikabu) that stays after the tema ends.
     /// </summary>
     private bool is_kirikabu(int item_ix){
         if ( !ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].item1_name.Equals(npc_name) ){
             return false;
         }
-        if ( ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].item1_val1 != K_ITEM_4 ){
+        if ( ma2Global.nsd_map.dngn[cur_dngn_ix].items[item_ix].item1_val1 != 13 ){
             return false;
         }
         return true;
@@ -1895,7 +1890,7 @@ public class MapController : MonoBehaviour {
                       ma2Global.nsd_map.dngn[cur_dngn_ix].items[ix].tri_tg)
                 && !ma2Global.pref.is_item_broken(ma2Global.nsd_map.dngn[cur_dngn_ix].items[ix].item_id)
                  ){
-                // The type-4 NPC is returned before the end-flag check, so it stays interactive
+                // The kirikabu NPC (number 13) is returned before the end-flag check, so it stays interactive
                 // after the tema is finished, while other NPCs are skipped then.
                 if ( this.is_kirikabu(ix)){
                     return ix;
@@ -1987,11 +1982,11 @@ public class MapController : MonoBehaviour {
     /// The mission window is snapped to 90% and bounces back to full size, as a signal that
     /// progress changed.
     /// </summary>
-    private void action_misson_window() {
-        TweenScale.Begin(mission_windiow, 0f, new Vector3(0.9f, 0.9f, 0.9f));
-        TweenScale.Begin(mission_windiow, K_GETITEM_SPEED, new Vector3(1.0f, 1.0f, 1.0f)).method = UITweener.Method.BounceOut;
+    private void action_mission_window() {
+        TweenScale.Begin(mission_window, 0f, new Vector3(0.9f, 0.9f, 0.9f));
+        TweenScale.Begin(mission_window, K_GETITEM_SPEED, new Vector3(1.0f, 1.0f, 1.0f)).method = UITweener.Method.BounceOut;
     }
-    private void disapear_effect(GameObject obj, bool is_fixed_object){
+    private void disappear_effect(GameObject obj, bool is_fixed_object){
         TweenAlpha tweener = (TweenAlpha)obj.GetComponent("TweenAlpha");
         if ( tweener == null){
             tweener = obj.AddComponent<TweenAlpha>();
@@ -2078,7 +2073,7 @@ public class MapController : MonoBehaviour {
             get_item_and_check_flags(0, ma2Global.battle_got_coin );
         }
         if ( ma2Global.battle_got_hand_count > 0 ){
-            get_item_and_check_flags(K_ITEM_CARPET, ma2Global.battle_got_hand_count );
+            get_item_and_check_flags((int)ma2Global.VirtualItemType.heal, ma2Global.battle_got_hand_count );
         }
         // A target of 0 counts every win. Otherwise only the chosen monster number counts.
         if ( ma2Global.nsd_map.special_flag_for_win_battle_counter > 0 ){
@@ -2101,7 +2096,7 @@ public class MapController : MonoBehaviour {
         if ( ma2Global.nsd_map.dngn[cur_dngn_ix].items[oix].item1_val4 > 0 ){
             this.show_npc(
                 NPC_PIC_TYPE.monster,
-                get_pic_number_from_moster_number(ma2Global.nsd_map.dngn[cur_dngn_ix].items[oix].item1_val1),
+                get_pic_number_from_monster_number(ma2Global.nsd_map.dngn[cur_dngn_ix].items[oix].item1_val1),
                 ma2Global.nsd_map.dngn[cur_dngn_ix].items[oix].item1_val4
             );
         }else{
@@ -2224,7 +2219,7 @@ public class MapController : MonoBehaviour {
                 if (!this.is_kirikabu(ix) ){
                     continue;
                 }
-                this.disapear_effect(main_blocks[K_ITEM_0 + ix], true);
+                this.disappear_effect(main_blocks[K_ITEM_0 + ix], true);
             }
         }
     }
@@ -2232,7 +2227,7 @@ public class MapController : MonoBehaviour {
     /// spr_ix equals K_ITEM_0 + oix, the sprite slot of fixed item oix.
     /// </summary>
     private void get_item(int oix){
-        int spr_ix = 9 + oix;
+        int spr_ix = K_ITEM_0 + oix;
         bool large_effect = false; // fixed effect now
 
 
@@ -2247,7 +2242,7 @@ public class MapController : MonoBehaviour {
                 start_battle_when_npc_fadeout = true;
                 teki_number_for_battle = item_value;
                 oix_for_battle = oix;
-                this.show_npc(NPC_PIC_TYPE.monster,get_pic_number_from_moster_number(item_value),ma2Global.nsd_map.dngn[cur_dngn_ix].items[oix].item1_val3);
+                this.show_npc(NPC_PIC_TYPE.monster,get_pic_number_from_monster_number(item_value),ma2Global.nsd_map.dngn[cur_dngn_ix].items[oix].item1_val3);
             }else{
                 this.setup_and_start_battle(
                     item_value,
@@ -2264,7 +2259,7 @@ public class MapController : MonoBehaviour {
                 this.break_item(ma2Global.nsd_map.dngn[cur_dngn_ix].items[oix].item_id);
             }
             if (ma2Global.nsd_map.dngn[cur_dngn_ix].items[oix].item1_val4 == 1){
-                this.show_npc(NPC_PIC_TYPE.monster,get_pic_number_from_moster_number(item_value),ma2Global.nsd_map.dngn[cur_dngn_ix].items[oix].item1_val2);
+                this.show_npc(NPC_PIC_TYPE.monster,get_pic_number_from_monster_number(item_value),ma2Global.nsd_map.dngn[cur_dngn_ix].items[oix].item1_val2);
             }else{
                 this.show_npc(NPC_PIC_TYPE.npc,item_value,ma2Global.nsd_map.dngn[cur_dngn_ix].items[oix].item1_val2);
             }
@@ -2342,7 +2337,7 @@ public class MapController : MonoBehaviour {
                 this.m_se_player.PlayOneShot(this.m_se_treasure);
             }
 
-            this.disapear_effect(main_blocks[spr_ix],true);
+            this.disappear_effect(main_blocks[spr_ix],true);
 
 
             // goes is true when the pickup counted toward the collection mission. The sprite then
@@ -2354,7 +2349,7 @@ public class MapController : MonoBehaviour {
             }else if ( goes ){
                 this.moveup_to_target_window(main_blocks[spr_ix]);
                 this.bigger_effect(main_blocks[spr_ix], 3.0f);
-                this.action_misson_window();
+                this.action_mission_window();
             }else{
                 this.moveup_effect(main_blocks[spr_ix]);
             }
@@ -2362,14 +2357,14 @@ public class MapController : MonoBehaviour {
     }
 
     private void neko_face_change(int face){
-        if (face == 2){
-            this.set_neko_anim("W_idle");
-        }else if ( face == 1 ){
-            this.set_neko_anim("E_idle");
-        }else if ( face == 3 ){
-            this.set_neko_anim("S_idle");
-        }else if ( face == 0 ){
-            this.set_neko_anim("N_idle");
+        if (face == FACE_W){
+            this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_W_IDLE);
+        }else if ( face == FACE_E ){
+            this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_E_IDLE);
+        }else if ( face == FACE_S ){
+            this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_S_IDLE);
+        }else if ( face == FACE_N ){
+            this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_N_IDLE);
         }
     }
     /// <summary>
@@ -2409,7 +2404,7 @@ public class MapController : MonoBehaviour {
                 return true;
             }
             this.cur_action_item_ix = ix;
-            StartCoroutine(get_tresure_box());
+            StartCoroutine(get_treasure_box());
         }
         return false;
     }
@@ -2425,26 +2420,25 @@ public class MapController : MonoBehaviour {
         // The pickup sprite starts at zero scale and full alpha on the chest, then grows to 1.5×
         // while rising 160 units. When it counts for the mission it grows to 3× and flies to (120,
         // 360) instead.
-        this.m_tresure_item.transform.localScale = new Vector3(0f, 0f, 0f);
-        TweenAlpha.Begin(m_tresure_item, 0f, 1f);
+        this.m_treasure_item.transform.localScale = new Vector3(0f, 0f, 0f);
+        TweenAlpha.Begin(m_treasure_item, 0f, 1f);
         set_item_name_and_size(
-            this.m_tresure_item,
+            this.m_treasure_item,
             name_of_item
         );
-        this.m_tresure_item.transform.localPosition = main_blocks[tre_box_spr_ix].transform.localPosition;
-        this.m_tresure_item.SetActive(true);
+        this.m_treasure_item.transform.localPosition = main_blocks[tre_box_spr_ix].transform.localPosition;
+        this.m_treasure_item.SetActive(true);
         if ( got ){
-            this.action_misson_window();
-            TweenPosition.Begin(m_tresure_item, 0.3f, new Vector3(120, 360, 0f)); // from heder title
-            TweenScale.Begin(m_tresure_item, 0.3f, new Vector3(3f, 3f , 3f));                    
+            this.action_mission_window();
+            TweenPosition.Begin(m_treasure_item, 0.3f, new Vector3(120, 360, 0f)); // from heder title
+            TweenScale.Begin(m_treasure_item, 0.3f, new Vector3(3f, 3f , 3f));                    
         }else{
-            TweenPosition.Begin(m_tresure_item, 0.3f, new Vector3(
+            TweenPosition.Begin(m_treasure_item, 0.3f, new Vector3(
                 this.main_blocks[tre_box_spr_ix].transform.localPosition.x,
                 this.main_blocks[tre_box_spr_ix].transform.localPosition.y + 160f,
                 0f
             ));
-            // The scale target reuses the 1.5 value of K_MSG_AUTO_HIDE_SPEED as a scale factor.
-            TweenScale.Begin(m_tresure_item, 0.3f, new Vector3(K_MSG_AUTO_HIDE_SPEED, K_MSG_AUTO_HIDE_SPEED , K_MSG_AUTO_HIDE_SPEED));
+            TweenScale.Begin(m_treasure_item, 0.3f, new Vector3(1.5f, 1.5f, 1.5f));
         }
         this.show_smoke(main_blocks[tre_box_spr_ix]);
     }
@@ -2454,7 +2448,7 @@ public class MapController : MonoBehaviour {
     /// gives one item with that probability, and the 10th entry gives the recovery item. Finally it
     /// fades the box, adds 1 to the map's chest counter, and releases the interaction lock.
     /// </summary>
-    private IEnumerator get_tresure_box() {
+    private IEnumerator get_treasure_box() {
         if (!ma2Global.pref.se_is_off){
             this.m_se_player.PlayOneShot(this.m_se_gate_open);
         }
@@ -2474,7 +2468,7 @@ public class MapController : MonoBehaviour {
         yield return new WaitForSeconds(0.5f);
         set_item_name_and_size(
             this.main_blocks[tre_box_spr_ix],
-            itemname_opned_takarabako
+            itemname_opened_takarabako
         );
         yield return new WaitForSeconds(0.5f);
         this.get_tre_item(
@@ -2483,14 +2477,14 @@ public class MapController : MonoBehaviour {
             ma2Global.nsd_map.tre_coin
         );
         yield return new WaitForSeconds(0.5f);
-        TweenAlpha.Begin(m_tresure_item, 0.3f, 0.0f);
+        TweenAlpha.Begin(m_treasure_item, 0.3f, 0.0f);
         yield return new WaitForSeconds(0.3f);
         for (int ix=0; ix<10; ix++){
             if ( UnityEngine.Random.value < ma2Global.nsd_map.tre_ratio_materials[ix] ){
                 if ( ix < 10 -1 ){ // last item is "kaihukuyaku"
                     this.get_tre_item(
                         tre_box_spr_ix,
-                        itemname_flaggable + (ix + K_ITEM_3).ToString("000"),
+                        itemname_flaggable + (ix + 12).ToString("000"),
                         1
                     );
                 }else{
@@ -2501,7 +2495,7 @@ public class MapController : MonoBehaviour {
                     );
                 }
                 yield return new WaitForSeconds(0.5f);
-                TweenAlpha.Begin(m_tresure_item, 0.3f, 0.0f);
+                TweenAlpha.Begin(m_treasure_item, 0.3f, 0.0f);
                 yield return new WaitForSeconds(0.4f);
             }
         }
@@ -2532,13 +2526,13 @@ public class MapController : MonoBehaviour {
         if ( move_to_x < 0 ){
             return false;
         }
-        if ( move_to_x >= 5 ){
+        if ( move_to_x >= K_FLOOR_WIDTH ){
             return false;
         }
         if ( move_to_y < 0 ){
             return false;
         }
-        if ( move_to_y >= 5 ){
+        if ( move_to_y >= K_FLOOR_WIDTH ){
             return false;
         }
         return true;
@@ -2668,7 +2662,7 @@ public class MapController : MonoBehaviour {
         
         return false;
     }
-    public void glid_was_touched(int touch_x, int touch_y){
+    public void grid_was_touched(int touch_x, int touch_y){
         if ( npc_shown || wait_msg_simple_touch){
             return;
         }
@@ -2677,11 +2671,11 @@ public class MapController : MonoBehaviour {
             return;
         }
         // In corridors, taps outside the open band are ignored rather than clamped.
-        if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type == K_ITEM_7 ){
+        if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type == 16 ){
             if ( touch_x < 2 ){ return;}
             if ( touch_x > 4 ){ return;}
         }
-        if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type == K_ITEM_8 ){
+        if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type == 17 ){
             if ( touch_y < 2 ){ return;}
             if ( touch_y > 4 ){ return;}
         }
@@ -2693,15 +2687,15 @@ public class MapController : MonoBehaviour {
         if ( m_touch_req_tg_x < 0 ){
             m_touch_req_tg_x = 0;
         }
-        if ( m_touch_req_tg_x >= 7 ){
-            m_touch_req_tg_x = 6;
+        if ( m_touch_req_tg_x >= K_FLOOR_MAP_SIZE ){
+            m_touch_req_tg_x = K_FLOOR_MAP_SIZE - 1;
         }
         this.m_touch_req_tg_y = touch_y;
         if ( m_touch_req_tg_y < 0 ){
             m_touch_req_tg_y = 0;
         }
-        if ( m_touch_req_tg_y >= 7 ){
-            m_touch_req_tg_y = 6;
+        if ( m_touch_req_tg_y >= K_FLOOR_MAP_SIZE ){
+            m_touch_req_tg_y = K_FLOOR_MAP_SIZE - 1;
         }
         // A tap just above an object that stands on an empty cell is moved down onto the object.
         // Tall sprites draw over the cell above their anchor, so a tap on the upper half of the
@@ -2715,14 +2709,14 @@ public class MapController : MonoBehaviour {
 
     /// <summary>
     /// The banner drops in from y = 700 to y = 360. After 1.5 s the player is asked whether to
-    /// return; the walking loop stays locked by m_now_finish_sequenst meanwhile.
+    /// return; the walking loop stays locked by m_now_finish_sequence meanwhile.
     /// </summary>
     private IEnumerator finish_dngn(){
         if (!ma2Global.pref.se_is_off){
             m_se_player.PlayOneShot(this.m_se_clear);
         }
         this.m_spr_work_finished.SetActive(true);
-        this.m_now_finish_sequenst = true;
+        this.m_now_finish_sequence = true;
         this.m_player_wants_back_to_castle = false;
         this.m_spr_work_finished.transform.localPosition = new Vector3(0, 700, 0f);
         TweenPosition.Begin(m_spr_work_finished, 0.5f, new Vector3(0f, 360f, 0f));
@@ -2748,7 +2742,7 @@ public class MapController : MonoBehaviour {
         if ( this.m_status_cover.activeSelf){
             return;
         }
-        if ( this.m_now_finish_sequenst ){
+        if ( this.m_now_finish_sequence ){
             return;
         }
         if ( ma2Global.pref.spow <= 0 ){
@@ -2784,9 +2778,9 @@ public class MapController : MonoBehaviour {
             // and 6 are the doorway ring outside it. So the cat at (2,2) is cell (3,3) here.
             int X = this.neko_x + 1;
             int Y = this.neko_y + 1;
-            int walllable = 0;
-            int[] tword = new int[4];
-            int[] subs = new int[4];
+            int n_walkable = 0;
+            int[] walk_face = new int[4];
+            int[] center_dist = new int[4];
 
             // Only neighbours with a strictly smaller floor_map value are considered, so each step
             // moves downhill toward the target. An object on the next cell is acted on first, and
@@ -2796,13 +2790,13 @@ public class MapController : MonoBehaviour {
                     this.now_walking_for_player_command = false;
                     return;
                 }else  if ( this.can_walk(FACE_W) ){
-                    tword[walllable] = FACE_W;
+                    walk_face[n_walkable] = FACE_W;
                     // Among the downhill candidates, the one closest to the room centre (3,3) in
                     // Manhattan distance wins. Ties go to the earlier direction, in the order W,
                     // E, N, S.
-                    subs[walllable] = System.Math.Abs(3 - ( X - 1 )) 
+                    center_dist[n_walkable] = System.Math.Abs(3 - ( X - 1 )) 
                         + System.Math.Abs(3 -Y);
-                    walllable++;
+                    n_walkable++;
                 }else if ( this.can_scroll(FACE_W) ){
                     this.goto_w_room();
                     this.now_walking_for_player_command = false;
@@ -2814,9 +2808,9 @@ public class MapController : MonoBehaviour {
                     this.now_walking_for_player_command = false;
                     return;
                 }else if ( this.can_walk(FACE_E) ){
-                    tword[walllable] = FACE_E;
-                    subs[walllable] = System.Math.Abs(3 - ( X + 1 )) + System.Math.Abs(3 -Y);
-                    walllable++;
+                    walk_face[n_walkable] = FACE_E;
+                    center_dist[n_walkable] = System.Math.Abs(3 - ( X + 1 )) + System.Math.Abs(3 -Y);
+                    n_walkable++;
                 }else if ( this.can_scroll(FACE_E) ){
                     this.goto_e_room();
                     this.now_walking_for_player_command = false;
@@ -2828,9 +2822,9 @@ public class MapController : MonoBehaviour {
                     this.now_walking_for_player_command = false;
                     return ;
                 }else if ( this.can_walk(FACE_N) ){
-                    tword[walllable] = FACE_N;
-                    subs[walllable] = System.Math.Abs(3 -X) + System.Math.Abs(3 -(Y + 1));
-                    walllable++;
+                    walk_face[n_walkable] = FACE_N;
+                    center_dist[n_walkable] = System.Math.Abs(3 -X) + System.Math.Abs(3 -(Y + 1));
+                    n_walkable++;
                 }else if ( this.can_scroll(FACE_N) ){
                     this.goto_n_room();
                     this.now_walking_for_player_command = false;
@@ -2840,42 +2834,42 @@ public class MapController : MonoBehaviour {
             if ( Y > 0 && this.floor_map[X, Y - 1] < this.floor_map[X,Y]){
                 // The south object is acted on only when no west, east or north step was found.
                 // This pairs with the flood rule that does not enter the target from above.
-                if ( walllable <= 0 ){
+                if ( n_walkable <= 0 ){
                     if ( this.try_action(FACE_S) ){
                         this.now_walking_for_player_command = false;
                         return ;
                     }
                 }
                 if ( this.can_walk(FACE_S) ){
-                    tword[walllable] = FACE_S;
-                    subs[walllable] = System.Math.Abs(3 - X) + System.Math.Abs(3 -(Y - 1));
-                    walllable++;
+                    walk_face[n_walkable] = FACE_S;
+                    center_dist[n_walkable] = System.Math.Abs(3 - X) + System.Math.Abs(3 -(Y - 1));
+                    n_walkable++;
                 }else if ( this.can_scroll(FACE_S) ){
                     this.goto_s_room();
                     this.now_walking_for_player_command = false;
                     return;
                 }
             }
-            if ( walllable > 0 ){
-                int min_sub = 0;
-                for (int ix = 1; ix<walllable; ++ix){
-                    if (subs[ix] < subs[min_sub]){
-                        min_sub = ix;
+            if ( n_walkable > 0 ){
+                int best_ix = 0;
+                for (int ix = 1; ix<n_walkable; ++ix){
+                    if (center_dist[ix] < center_dist[best_ix]){
+                        best_ix = ix;
                     }
                 }
-                this.neko_walk(tword[min_sub], true);
+                this.neko_walk(walk_face[best_ix], true);
                 return;
             }else{
                 // When nothing downhill is walkable, the cat only turns toward the first downhill
                 // direction, checked in the order W, E, S, N, and the walk ends.
                 if ( X > 0 && this.floor_map[X-1, Y] < this.floor_map[X,Y]){
-                    this.set_neko_anim("W_idle");
+                    this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_W_IDLE);
                 }else if ( X < 6 && this.floor_map[X+1, Y] < this.floor_map[X,Y]){
-                    this.set_neko_anim("E_idle");
+                    this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_E_IDLE);
                 }else if ( Y > 0 && this.floor_map[X, Y - 1] < this.floor_map[X,Y]){
-                    this.set_neko_anim("S_idle");
+                    this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_S_IDLE);
                 }else if ( Y < 6 && this.floor_map[X, Y + 1] < this.floor_map[X,Y]){
-                    this.set_neko_anim("N_idle");
+                    this.set_neko_anim(ma2Global.NEKO_ANIM_FACE_N_IDLE);
                 }
             }
 
@@ -2900,7 +2894,7 @@ public class MapController : MonoBehaviour {
         // Type-16 corridors leave only columns 2..4 open, and type-17 corridors only rows 2..4.
         // Ordinary rooms close the outer ring except the middle doorway on each side, (0,3),
         // (6,3), (3,0) and (3,6).
-        if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type == K_ITEM_7 ){
+        if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type == 16 ){
             for (int x = 0; x <= 1; x++){
                 for(int y=0; y<K_FLOOR_MAP_SIZE; y++){
                     floor_map[x,y] = 2000;
@@ -2912,7 +2906,7 @@ public class MapController : MonoBehaviour {
                 }
             }
 
-        }else if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type == K_ITEM_8 ){
+        }else if ( ma2Global.nsd_map.dngn[cur_dngn_ix].dngn_type == 17 ){
             for (int y = 0; y <= 1; y++){
                 for(int x=0; x<K_FLOOR_MAP_SIZE; x++){
                     floor_map[x,y] = 2000;
@@ -2962,7 +2956,7 @@ public class MapController : MonoBehaviour {
                 continue;
             }
 
-            // After the tema's end flag is set, NPCs other than the type-4 character stop
+            // After the tema's end flag is set, NPCs other than the kirikabu NPC (number 13) stop
             // blocking, matching find_fixed_object and setup_item_sprite, which hide them.
             if ( ma2Global.nsd_map.dngn[cur_dngn_ix].items[ix].item1_name.Equals(npc_name)
                 && ma2Global.pref.get_flag(ma2Global.nsd_tema.tema[ma2Global.nsd_map.minor_num].end_flag)
@@ -3087,7 +3081,7 @@ public class MapController : MonoBehaviour {
                     // distance 3 the cell becomes 1000 - (14 - 3) = 989, and at distance 1 it
                     // becomes 987. Reached cells stay far below these values, and walls stay at
                     // 2000.
-                    floor_map[x, y] = 1000 - (K_ITEM_5 - (System.Math.Abs(x - m_touch_req_tg_x) + System.Math.Abs(y - m_touch_req_tg_y)));
+                    floor_map[x, y] = 1000 - (14 - (System.Math.Abs(x - m_touch_req_tg_x) + System.Math.Abs(y - m_touch_req_tg_y)));
                 }
             }
         }
@@ -3290,7 +3284,7 @@ public class MapController : MonoBehaviour {
 
         // The tweener is added here and disabled, because later code reads .enabled to tell
         // whether a fade is still running.
-        this.message_panel_tweener = (TweenAlpha)this.message_panel.AddComponent<TweenAlpha>();
+        this.message_panel_tweener = this.message_panel.AddComponent<TweenAlpha>();
         this.message_panel_tweener.enabled = false;
         this.message_panel.SetActive(false);
 
@@ -3299,7 +3293,7 @@ public class MapController : MonoBehaviour {
         this.NPC_Pic = this.NPC_Win.transform.Find("NPC_Pic").gameObject;
         this.NPC_Mon_Pic = this.NPC_Win.transform.Find("NPC_Mon_Pic").gameObject;
 
-        this.npc_tweener = (TweenAlpha)this.NPC_Win.AddComponent<TweenAlpha>();
+        this.npc_tweener = this.NPC_Win.AddComponent<TweenAlpha>();
         this.npc_tweener.value = 0f;
         this.npc_tweener.enabled = false;
         this.NPC_Win.SetActive(false);
@@ -3684,7 +3678,7 @@ public class MapController : MonoBehaviour {
                 // battles through ma2Global.
                 this.m_player_wants_no_back_to_castle = true;
 
-                this.m_now_finish_sequenst = false;
+                this.m_now_finish_sequence = false;
                 break;
             default:
                 this.show_npc(
@@ -3745,7 +3739,7 @@ public class MapController : MonoBehaviour {
             ret = get_item_and_check_flags(0, item_value);
         }else if ( item_name.Equals(itemname_hand)){
             this.show_msg("回復を" + item_value.ToString() + "個手に入れた！", MsgStat.auto_hide);
-            ret = get_item_and_check_flags(K_ITEM_CARPET, item_value);
+            ret = get_item_and_check_flags((int)ma2Global.VirtualItemType.heal, item_value);
         }else if ( item_name.Equals(itemname_key_blue)){
             this.show_msg("銀の鍵を手に入れた！", MsgStat.auto_hide);
             ma2Global.pref.n_blue_key += item_value;
@@ -3754,31 +3748,31 @@ public class MapController : MonoBehaviour {
             ma2Global.pref.n_gold_key += item_value;
         }else if ( item_name.Equals(itemname_material_1)){
             this.show_msg("エドヒノキを" + item_value.ToString() + "個手に入れた！", MsgStat.auto_hide);
-            ret = get_item_and_check_flags(K_ITEM_2, item_value);
+            ret = get_item_and_check_flags(11, item_value);
         }else if ( item_name.Equals(itemname_material_2)){
             this.show_msg("カリカリ石を" + item_value.ToString() + "個手に入れた！", MsgStat.auto_hide);
-            ret = get_item_and_check_flags(K_ITEM_3, item_value);
+            ret = get_item_and_check_flags(12, item_value);
         }else if ( item_name.Equals(itemname_material_3)){
             this.show_msg("マンチカ銅を" + item_value.ToString() + "個手に入れた！", MsgStat.auto_hide);
-            ret = get_item_and_check_flags(K_ITEM_4, item_value);
+            ret = get_item_and_check_flags(13, item_value);
         }else if ( item_name.Equals(itemname_material_4)){
             this.show_msg("ベンガル鉄を" + item_value.ToString() + "個手に入れた！", MsgStat.auto_hide);
-            ret = get_item_and_check_flags(K_ITEM_5, item_value);
+            ret = get_item_and_check_flags(14, item_value);
         }else if ( item_name.Equals(itemname_material_5)){
             this.show_msg("アビシニア鋼を" + item_value.ToString() + "個手に入れた！", MsgStat.auto_hide);
-            ret = get_item_and_check_flags(K_ITEM_6, item_value);
+            ret = get_item_and_check_flags(15, item_value);
         }else if ( item_name.Equals(itemname_material_6)){
             this.show_msg("ヒマラヤ金を" + item_value.ToString() + "個手に入れた！", MsgStat.auto_hide);
-            ret = get_item_and_check_flags(K_ITEM_7, item_value);
+            ret = get_item_and_check_flags(16, item_value);
         }else if ( item_name.Equals(itemname_material_7)){
             this.show_msg("ニャーハルコンを" + item_value.ToString() + "個手に入れた！", MsgStat.auto_hide);
-            ret = get_item_and_check_flags(K_ITEM_8, item_value);
+            ret = get_item_and_check_flags(17, item_value);
         }else if ( item_name.Equals(itemname_material_8)){
-            this.show_msg(ma2Text.get_item_name(K_ITEM_9) + "を" + item_value.ToString() + "個手に入れた！", MsgStat.auto_hide);
-            ret = get_item_and_check_flags(K_ITEM_9, item_value);
+            this.show_msg(ma2Text.get_item_name(18) + "を" + item_value.ToString() + "個手に入れた！", MsgStat.auto_hide);
+            ret = get_item_and_check_flags(18, item_value);
         }else if ( item_name.Equals(itemname_material_9)){
-            this.show_msg(ma2Text.get_item_name(K_ITEM_10) + "を" + item_value.ToString() + "個手に入れた！", MsgStat.auto_hide);
-            ret = get_item_and_check_flags(K_ITEM_10, item_value);
+            this.show_msg(ma2Text.get_item_name(19) + "を" + item_value.ToString() + "個手に入れた！", MsgStat.auto_hide);
+            ret = get_item_and_check_flags(19, item_value);
         }else if ( item_name.Equals(monster_name)){
             this.show_msg(get_monster_name_from_monster_number(item_value) + "を倒した！", MsgStat.auto_hide);
         }
@@ -3796,11 +3790,11 @@ public class MapController : MonoBehaviour {
     private string get_monster_name_from_monster_number(int teki_number){
         return ma2Global.mc_monsters.inner[get_monster_ix_from_monster_number(teki_number)].teki_name;
     }
-    private int get_pic_number_from_moster_number(int teki_number){
+    private int get_pic_number_from_monster_number(int teki_number){
         return ma2Global.mc_monsters.inner[get_monster_ix_from_monster_number(teki_number)].pic_num;
     }
     private string get_monster_sprite_name(int teki_number){
-        return "icon_monster_" + get_pic_number_from_moster_number(teki_number).ToString("D3");
+        return "icon_monster_" + get_pic_number_from_monster_number(teki_number).ToString("D3");
     }
     /// <summary>
     /// Saves everything the map needs to resume: room, tile, facing, choice to stay, chest position
@@ -3847,7 +3841,7 @@ public class MapController : MonoBehaviour {
     /// state is written only when it changes.
     /// </summary>
     private void setup_recover_button(){
-        bool active_f = ma2Global.pref.items[K_ITEM_CARPET] > 0
+        bool active_f = ma2Global.pref.items[(int)ma2Global.VirtualItemType.heal] > 0
             && ma2Global.neko_rec.bp.yaruki < ma2Global.neko_rec.bp.max_yaruki;
         if (m_btn_recover.GetComponent<UIButton>().isEnabled != active_f)
         {
@@ -3856,13 +3850,13 @@ public class MapController : MonoBehaviour {
     }
     public void tap_recover_button(){
         ma2Global.sound_se_click();
-        if ( neko_face == 2 ){
+        if ( neko_face == FACE_W ){
             this.set_neko_anim("W_heal");
-        }else if ( neko_face == 1 ){
+        }else if ( neko_face == FACE_E ){
             this.set_neko_anim("E_heal");
-        }else if ( neko_face == 3 ){
+        }else if ( neko_face == FACE_S ){
             this.set_neko_anim("S_heal");
-        }else if ( neko_face == 0 ){
+        }else if ( neko_face == FACE_N ){
             this.set_neko_anim("N_heal");
         }
         ma2Utils.do_recover_hand();
@@ -3922,10 +3916,10 @@ public class MapController : MonoBehaviour {
     /// An item counts as shown if either its sprite or its animation object is active.
     /// </summary>
     private bool get_active_flag_of_item(GameObject[] tg, int item_ix, GameObject[] animation_objects){
-        if ( tg[9 + item_ix] == null ){
+        if ( tg[K_ITEM_0 + item_ix] == null ){
             return false;
         }
-        if ( tg[9 + item_ix].activeSelf ){
+        if ( tg[K_ITEM_0 + item_ix].activeSelf ){
             return true;
         }
         if ( animation_objects[item_ix] == null ){
@@ -3961,7 +3955,7 @@ public class MapController : MonoBehaviour {
                         this.m_se_player.PlayOneShot(this.m_se_treasure);
                     }
                     this.print_debug_text("item#" + ix.ToString() + " shown. smoke!");
-                    show_smoke(main_blocks[9 + ix]);
+                    show_smoke(main_blocks[K_ITEM_0 + ix]);
                 }else{
                     this.print_debug_text("item#" + ix.ToString() + " hidden.");
                 }
@@ -4016,13 +4010,13 @@ public class MapController : MonoBehaviour {
         txt = this.m_got_item_list_cover.transform.Find("tx_exp").gameObject.GetComponent<UILabel>();
         txt.text = ma2Global.neko_exp_in_this_dngn.ToString();
 
-        ((Component)this.m_got_item_list_cover.transform.Find("base_1")).gameObject.SetActive(false);
-        ((Component)this.m_got_item_list_cover.transform.Find("base_2")).gameObject.SetActive(false);
-        ((Component)this.m_got_item_list_cover.transform.Find("base_3")).gameObject.SetActive(false);
+        this.m_got_item_list_cover.transform.Find("base_1").gameObject.SetActive(false);
+        this.m_got_item_list_cover.transform.Find("base_2").gameObject.SetActive(false);
+        this.m_got_item_list_cover.transform.Find("base_3").gameObject.SetActive(false);
         int cnt = 0;
         for(int ix = 1; ix <= 20; ix++){
             if (ma2Global.items_found_in_this_dngn[ix] > 0){
-                GameObject obj = ((Component)this.m_got_item_list_cover.transform.Find("base_" + (cnt+1).ToString("0"))).gameObject;
+                GameObject obj = this.m_got_item_list_cover.transform.Find("base_" + (cnt+1).ToString("0")).gameObject;
                 UISprite sp = obj.transform.Find("icon").gameObject.GetComponent<UISprite>();
                 sp.spriteName = "icon_item_" + (ix + 1).ToString("000");
                 UILabel lbl = obj.transform.Find("tx_name").gameObject.GetComponent<UILabel>();

@@ -19,15 +19,15 @@ public class Toucher : MonoBehaviour {
 	}
 
 	void OnClick(){
-		Vector3 xx   = UICamera.currentCamera.ScreenToWorldPoint(UICamera.lastEventPosition);
-		Vector3 yy   = blk_main.transform.InverseTransformPoint(new Vector3(xx.x, xx.y, 0));
+		Vector3 world_pos   = UICamera.currentCamera.ScreenToWorldPoint(UICamera.lastEventPosition);
+		Vector3 local_pos   = blk_main.transform.InverseTransformPoint(new Vector3(world_pos.x, world_pos.y, 0));
 
 		// Maps the local touch point to an 80-unit grid cell, offset by 280 so the left/bottom
 		// edge is cell 0; e.g. local x = -200 gives (80)/80 = 1.
-		int x         = (int)(yy.x + 280f) / 80;
-		int y         = (int)(yy.y + 280f) / 80;
+		int x         = (int)(local_pos.x + 280f) / 80;
+		int y         = (int)(local_pos.y + 280f) / 80;
 
-		map_controller.glid_was_touched(x, y);
+		map_controller.grid_was_touched(x, y);
 	}
 
 	void OnPress(bool isDown){
