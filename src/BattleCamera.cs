@@ -80,7 +80,7 @@ public class BattleCamera : MonoBehaviour {
 		return Math.Min (1, area / (Math.PI * small * small));
 	}
 
-	public void set_persentage_persentage (float p) {
+	public void set_persentage_label (float p) {
 		m_persentage_label.text = (p * ma2Global.ac_persentage * 100).ToString ("0") + "%";
 	}
 }

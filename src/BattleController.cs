@@ -52,9 +52,9 @@ public UILabel message_label_route;
 public GameObject flash_obj;
 private TweenAlpha flash_tweener;
 public GameObject t_full_flash_white;
-private TweenAlpha t_full_flash_white_tweeter;
+private TweenAlpha t_full_flash_white_tweener;
 public GameObject t_full_flash_red;
-private TweenAlpha t_full_flash_red_tweeter;
+private TweenAlpha t_full_flash_red_tweener;
 public GameObject g_mon_damage_effect;
 private TweenAlpha g_mon_damage_effect_tweener;
 public GameObject g_kaisin_moji;
@@ -70,7 +70,7 @@ public GameObject g_monster_hp_text_obj;
 public GameObject g_monster_hp_bar_obj;
 private bool attacking_time;
 private double attack_start_time;
-private double waitng_for_attack_start_time;
+private double waiting_for_attack_start_time;
 public UILabel l_remain_sec;
 public UISprite spr_spow;
 public UILabel tx_spow;
@@ -467,8 +467,7 @@ public void click_add_room_button() {
     // show_nakama.
     ma2Global.pref.items[(int)ma2Global.VirtualItemType.coin] -= get_zoutiku_hiyou();
     ma2Global.pref.cur_castle_floors ++;
-    if (ma2Utils.add_helper(ma2Global.mc_monsters.inner[mon_ix].teki_number)) {
-    }
+    ma2Utils.add_helper(ma2Global.mc_monsters.inner[mon_ix].teki_number);
 
     mon_animator.Play("idle");
     mon_animator.SetTrigger("heal");
@@ -548,25 +547,25 @@ void Start () {
 
         // The last stage of a kaido always uses its boss. Other stages draw from kaidou_teki, with
         // the index clamped to 9, so only the first ten entries are ever used.
-        int tg; // target
+        int target_teki_number;
         if (ma2Global.g_kaido_battle_stage_ix >= ma2Global.nsd_kaido.syukuba[ma2Global.g_kaido_battle_ix].kaidou_n_stages - 1) {
             // final battle in kaidou
-            tg = ma2Global.nsd_kaido.syukuba[ma2Global.g_kaido_battle_ix].kaidou_boss_number;
+            target_teki_number = ma2Global.nsd_kaido.syukuba[ma2Global.g_kaido_battle_ix].kaidou_boss_number;
         } else {
             int r;
             r = UnityEngine.Random.Range(0, ma2Global.nsd_kaido.syukuba[ma2Global.g_kaido_battle_ix].kaidou_n_teki);
             if (r >= 10) {
                 r = 9;
             }
-            tg = ma2Global.nsd_kaido.syukuba[ma2Global.g_kaido_battle_ix].kaidou_teki[r];
+            target_teki_number = ma2Global.nsd_kaido.syukuba[ma2Global.g_kaido_battle_ix].kaidou_teki[r];
         }
         // If no monster has the drawn teki_number, the first monster in mc_monsters is used.
         ma2Global.g_cur_monster_ix = 0;
         ma2Global.g_cur_monster_number = ma2Global.mc_monsters.inner[ma2Global.g_cur_monster_ix].teki_number;
         for (int ix = 0; ix < ma2Global.mc_monsters.inner.Length; ix ++) {
-            if (ma2Global.mc_monsters.inner[ix].teki_number == tg) {
+            if (ma2Global.mc_monsters.inner[ix].teki_number == target_teki_number) {
                 ma2Global.g_cur_monster_ix = ix;
-                ma2Global.g_cur_monster_number = tg;
+                ma2Global.g_cur_monster_number = target_teki_number;
                 break;
             }
         }
@@ -692,9 +691,9 @@ void Start () {
     baselayer_neko_idle2_hash = Animator.StringToHash ("Base Layer.neko_idle2");
 
     t_full_flash_white.SetActive (false);
-    t_full_flash_white_tweeter = t_full_flash_white.GetComponent<TweenAlpha>();
+    t_full_flash_white_tweener = t_full_flash_white.GetComponent<TweenAlpha>();
     t_full_flash_red.SetActive (false);
-    t_full_flash_red_tweeter = t_full_flash_red.GetComponent<TweenAlpha>();
+    t_full_flash_red_tweener = t_full_flash_red.GetComponent<TweenAlpha>();
 
     g_mon_damage_effect.SetActive (false);
     g_mon_damage_effect_tweener = g_mon_damage_effect.GetComponent<TweenAlpha>();
@@ -825,17 +824,17 @@ void select_first_choice() {
         game_step(BattleStep.neko_win_i);
     } else {
         // ターン決定
-        double prob1 = ((ma2Global.neko_rec.bp.quick * 2) - ma2Global.mc_monsters.inner[mon_ix].quick)
+        double neko_first_prob = ((ma2Global.neko_rec.bp.quick * 2) - ma2Global.mc_monsters.inner[mon_ix].quick)
                             / (ma2Global.neko_rec.bp.quick + ma2Global.mc_monsters.inner[mon_ix].quick);
-        if (prob1 < 0.3) {
-            prob1 = 0.3;
-        } else if (prob1 > 0.7) {
-            prob1 = 0.7;
+        if (neko_first_prob < 0.3) {
+            neko_first_prob = 0.3;
+        } else if (neko_first_prob > 0.7) {
+            neko_first_prob = 0.7;
         }
         // With the counter at 0, neko_attack_finished brings it to −1, which still counts as used
         // up and hands the first move to the monster.
         neko_attack_remain_counter = 0;
-        if (UnityEngine.Random.value < prob1) {
+        if (UnityEngine.Random.value < neko_first_prob) {
             neko_attack_start();
         } else {
             neko_attack_finished();
@@ -883,7 +882,7 @@ void show_hp() {
     g_neko_hp_label.text = ((int)ma2Global.neko_rec.bp.yaruki).ToString("D3");
     g_mon_hp.fillAmount = (float)(ma2Global.teki_bp.yaruki / (double)ma2Global.teki_bp.max_yaruki);
     g_mon_hp_label.text = ((int)ma2Global.teki_bp.yaruki).ToString("D3");
-    helper_label.GetComponent<UILabel>().text = ma2Global.pref.n_helpers.ToString() + "/5";
+    helper_label.GetComponent<UILabel>().text = ma2Global.pref.n_helpers.ToString() + "/" + ma2Global.K_MAX_HELPERS;
     heal_label.GetComponent<UILabel>().text = ma2Global.pref.items[(int)ma2Global.VirtualItemType.heal].ToString();
 }
 
@@ -1108,7 +1107,7 @@ bool is_alive() {
 }
 
 //========================================================================
-IEnumerator fadeaoutin() {
+IEnumerator fade_out_in() {
 //========================================================================
     CameraFadeScript.FadeOut(1, 1);
     g_fadeout_now = true;
@@ -1158,7 +1157,7 @@ void game_step(BattleStep new_step) {
         ma2Global.show_attack_circle = true;
         battle_camera_script.restart_circle();
         enable_disable_player_touch(true);
-        waitng_for_attack_start_time = Time.time;
+        waiting_for_attack_start_time = Time.time;
         break;
     case BattleStep.neko_running_p:
         show_msg(ma2Global.neko_rec.name + "は\n逃げ出した！");
@@ -1168,7 +1167,7 @@ void game_step(BattleStep new_step) {
         play_se(m_se_run_away);
         // The step advances after the length of the state playing at this moment. That may still
         // be the previous state, because the trigger takes effect on a later frame.
-        StartCoroutine(wait_neko_attack_end_and_reset_area(neko_animator.GetCurrentAnimatorStateInfo(0).length));
+        StartCoroutine(wait_then_next_step(neko_animator.GetCurrentAnimatorStateInfo(0).length));
         break;
     case BattleStep.neko_runfail_p:
         show_msg("しかし、失敗した！");
@@ -1182,35 +1181,35 @@ void game_step(BattleStep new_step) {
         }
         attacking_time = true;
         attack_start_time = Time.time;
-        battle_camera_script.set_persentage_persentage(0);
-        double d = 0;
+        battle_camera_script.set_persentage_label(0);
+        double raw_damage = 0;
         __damage_to_monster_is_kiseki = false;
         __damage_to_monster_is_kaisin = false;
-        double x = ma2Global.neko_rec.bp.ap;
+        double neko_ap = ma2Global.neko_rec.bp.ap;
         // ap can be lowered to 0 by monster specials or by "一か八か"; flooring the multiplier at 1
         // keeps a hit able to do damage before dp is subtracted.
-        if (x < 1) {
-            x = 1;
+        if (neko_ap < 1) {
+            neko_ap = 1;
         }
         if (ma2Global.ac_persentage <= 0) {
-            d = 0;
+            raw_damage = 0;
             __damage_message_header = string.Empty;
         } else if (ma2Global.ac_persentage < ma2Global.mc_battle_params.normal_ratio_max) {
-            d = (ma2Global.mc_battle_params.normal_A + ma2Global.ac_persentage * 0.5) * x;
+            raw_damage = (ma2Global.mc_battle_params.normal_A + ma2Global.ac_persentage * 0.5) * neko_ap;
             __damage_message_header = string.Empty;
         } else if (ma2Global.ac_persentage < ma2Global.mc_battle_params.kaisin_ratio_max) {
-            d = (ma2Global.mc_battle_params.kaisin_A + ma2Global.ac_persentage) * x;
+            raw_damage = (ma2Global.mc_battle_params.kaisin_A + ma2Global.ac_persentage) * neko_ap;
             __damage_to_monster_is_kaisin = true;
             __damage_message_header = "会心の一撃！\n";
         } else {
-            d = (ma2Global.mc_battle_params.kiseki_A + ma2Global.ac_persentage) * x;
+            raw_damage = (ma2Global.mc_battle_params.kiseki_A + ma2Global.ac_persentage) * neko_ap;
             __damage_to_monster_is_kiseki = true;
             __damage_message_header = "奇跡の一撃！\n";
         }
         // The monster's defence is subtracted and the result rounded to nearest. For example,
-        // normal_A 1 with ac_persentage 0.4 and ap 20 gives d=(1+0.2)*20=24; against dp 10 that is
+        // normal_A 1 with ac_persentage 0.4 and ap 20 gives raw_damage=(1+0.2)*20=24; against dp 10 that is
         // (int)(14.5)=14.
-        __damage_to_monster = (int)(d - ma2Global.teki_bp.dp + 0.5);
+        __damage_to_monster = (int)(raw_damage - ma2Global.teki_bp.dp + 0.5);
         // Any hit with a positive circle value does at least 1 damage; a miss (ac_persentage ≤ 0)
         // does none and plays the miss sound.
         if (ma2Global.ac_persentage > 0) {
@@ -1249,7 +1248,7 @@ void game_step(BattleStep new_step) {
     case BattleStep.neko_healing:
         neko_animator.SetTrigger("heal");
         play_se(m_se_hp_refull);
-        StartCoroutine(wait_neko_attack_end_and_reset_area(neko_animator.GetCurrentAnimatorStateInfo(0).length));
+        StartCoroutine(wait_then_next_step(neko_animator.GetCurrentAnimatorStateInfo(0).length));
         break;
     case BattleStep.neko_healing_p:
         show_msg(ma2Global.neko_rec.name + "のやる気が\n"
@@ -1270,17 +1269,16 @@ void game_step(BattleStep new_step) {
     case BattleStep.mon_healing_p:
         // The heal is max_yaruki · ratio_E rounded to nearest; the amount shown is the difference
         // actually added, as a whole number, after capping at max_yaruki.
-        double tmp = ma2Global.teki_bp.max_yaruki * ma2Global.mc_battle_params.monster_kaifuku_ratio_E + 0.5;
-        int i0 = (int)tmp;
+        int heal_amount = (int)(ma2Global.teki_bp.max_yaruki * ma2Global.mc_battle_params.monster_kaifuku_ratio_E + 0.5);
         double before = ma2Global.teki_bp.yaruki;
-        ma2Global.teki_bp.yaruki += i0;
+        ma2Global.teki_bp.yaruki += heal_amount;
         if (ma2Global.teki_bp.yaruki > ma2Global.teki_bp.max_yaruki) {
             ma2Global.teki_bp.yaruki = ma2Global.teki_bp.max_yaruki;
         }
-        i0 = (int)(ma2Global.teki_bp.yaruki - before);
+        heal_amount = (int)(ma2Global.teki_bp.yaruki - before);
         show_msg(ma2Global.mc_monsters.inner[mon_ix].teki_name
                     + "のやる気が\n"
-                    + i0 + "回復した！");
+                    + heal_amount + "回復した！");
         show_hp();
         break;
     case BattleStep.mon_sa_change_attack_pow:
@@ -1482,10 +1480,10 @@ void game_next_step() {
     case BattleStep.neko_waiting:
         break;
     case BattleStep.neko_running_p:
-        double prob2 = ma2Global.neko_rec.bp.luck / (ma2Global.mc_battle_params.nige_C * ma2Global.teki_bp.luck);
+        double nige_prob = ma2Global.neko_rec.bp.luck / (ma2Global.mc_battle_params.nige_C * ma2Global.teki_bp.luck);
         // Chance to escape is neko_luck / (nige_C · monster_luck). For example, luck 10 and 10
         // with nige_C 2 gives 0.5; a failure passes the turn.
-        if (UnityEngine.Random.value < prob2) {
+        if (UnityEngine.Random.value < nige_prob) {
             game_step(BattleStep.neko_running);
         } else {
             game_step(BattleStep.neko_runfail_p);
@@ -1731,7 +1729,7 @@ void Update() {
         if (p > 1) {
             p = 1;
         }
-        battle_camera_script.set_persentage_persentage((float)p);
+        battle_camera_script.set_persentage_label((float)p);
 
         if (p >= 1) {
             attacking_time = false;
@@ -1781,7 +1779,7 @@ void Update() {
             game_next_step();
         }
     } else if (cur_step == BattleStep.neko_waiting && !ma2Global.waiting_for_neko_attack_anim) {
-        double wait_time = Time.time - waitng_for_attack_start_time;
+        double wait_time = Time.time - waiting_for_attack_start_time;
         // If the player does not tap within 10 seconds, the attack goes off automatically using
         // whatever value the circle has at that moment.
         if (wait_time >= 10) { // 10秒経ったら自動攻撃
@@ -1838,7 +1836,7 @@ public void tap_on_attack_area() {
 }
 
 //========================================================================
-IEnumerator wait_neko_attack_end_and_reset_area(float secs) {
+IEnumerator wait_then_next_step(float secs) {
 //========================================================================
     yield return new WaitForSeconds(secs);
     game_next_step();
@@ -1871,25 +1869,25 @@ public void tap_on_heal_btn() {
 //========================================================================
 BattleStep get_helpers_skill(int helper_ix) {
 //========================================================================
-    int mon_ix2 = ma2Global.pref.helpers[helper_ix] - 1;
+    int helper_mon_ix = ma2Global.pref.helpers[helper_ix] - 1;
     // A helper uses only the first skill it has, checked in this fixed order; with none, it makes
     // a normal attack.
-    if (ma2Global.mc_monsters.inner[mon_ix2].sa_yaruki_kaifuku > 0) {
+    if (ma2Global.mc_monsters.inner[helper_mon_ix].sa_yaruki_kaifuku > 0) {
         return BattleStep.mon_healing;
     }
-    if (ma2Global.mc_monsters.inner[mon_ix2].sa_change_attack_pow > 0) {
+    if (ma2Global.mc_monsters.inner[helper_mon_ix].sa_change_attack_pow > 0) {
         return BattleStep.mon_sa_change_attack_pow;
     }
-    if (ma2Global.mc_monsters.inner[mon_ix2].sa_attack_n_bai > 0) {
+    if (ma2Global.mc_monsters.inner[helper_mon_ix].sa_attack_n_bai > 0) {
         return BattleStep.mon_sa_ichika_bachika;
     }
-    if (ma2Global.mc_monsters.inner[mon_ix2].sa_kanashibari > 0) {
+    if (ma2Global.mc_monsters.inner[helper_mon_ix].sa_kanashibari > 0) {
         return BattleStep.mon_sa_kanashibari;
     }
-    if (ma2Global.mc_monsters.inner[mon_ix2].sa_down_neko_ap > 0) {
+    if (ma2Global.mc_monsters.inner[helper_mon_ix].sa_down_neko_ap > 0) {
         return BattleStep.mon_sa_down_neko_ap;
     }
-    if (ma2Global.mc_monsters.inner[mon_ix2].sa_down_neko_dp > 0) {
+    if (ma2Global.mc_monsters.inner[helper_mon_ix].sa_down_neko_dp > 0) {
         return BattleStep.mon_sa_down_neko_dp;
     }
     return BattleStep.mon_attacking;
@@ -1898,38 +1896,38 @@ BattleStep get_helpers_skill(int helper_ix) {
 //========================================================================
 string get_helpers_skill_text(int helper_ix) {
 //========================================================================
-    int mon_ix2 = ma2Global.pref.helpers[helper_ix] - 1;
+    int helper_mon_ix = ma2Global.pref.helpers[helper_ix] - 1;
     switch (get_helpers_skill(helper_ix)) {
     case BattleStep.mon_healing:
-        return ma2Global.mc_monsters.inner[mon_ix2].teki_name
+        return ma2Global.mc_monsters.inner[helper_mon_ix].teki_name
             + "\nプレイヤーのやる気を"
-            + ((int)(ma2Global.mc_monsters.inner[mon_ix2].sa_yaruki_kaifuku * 100)).ToString()
+            + ((int)(ma2Global.mc_monsters.inner[helper_mon_ix].sa_yaruki_kaifuku * 100)).ToString()
             + "%回復";
     case BattleStep.mon_sa_change_attack_pow:
-        return ma2Global.mc_monsters.inner[mon_ix2].teki_name
+        return ma2Global.mc_monsters.inner[helper_mon_ix].teki_name
             + "\nプレイヤーの攻撃力を"
-            + ((int)(ma2Global.mc_monsters.inner[mon_ix2].sa_change_attack_pow * 100)).ToString()
+            + ((int)(ma2Global.mc_monsters.inner[helper_mon_ix].sa_change_attack_pow * 100)).ToString()
             + "%にする";
     case BattleStep.mon_sa_ichika_bachika:
-        return ma2Global.mc_monsters.inner[mon_ix2].teki_name
+        return ma2Global.mc_monsters.inner[helper_mon_ix].teki_name
             + "\nプレイヤーの攻撃力を一か八か"
-            + ((int)(ma2Global.mc_monsters.inner[mon_ix2].sa_attack_n_bai * 100)).ToString()
+            + ((int)(ma2Global.mc_monsters.inner[helper_mon_ix].sa_attack_n_bai * 100)).ToString()
             + "%に";
     case BattleStep.mon_sa_kanashibari:
-        return ma2Global.mc_monsters.inner[mon_ix2].teki_name
+        return ma2Global.mc_monsters.inner[helper_mon_ix].teki_name
             + "\n敵に金縛りをかける";
     case BattleStep.mon_sa_down_neko_ap:
-        return ma2Global.mc_monsters.inner[mon_ix2].teki_name
+        return ma2Global.mc_monsters.inner[helper_mon_ix].teki_name
             + "\n敵の攻撃力を"
-            + ((int)(ma2Global.mc_monsters.inner[mon_ix2].sa_down_neko_ap * 100)).ToString()
+            + ((int)(ma2Global.mc_monsters.inner[helper_mon_ix].sa_down_neko_ap * 100)).ToString()
             + "%下げる";
     case BattleStep.mon_sa_down_neko_dp:
-        return ma2Global.mc_monsters.inner[mon_ix2].teki_name
+        return ma2Global.mc_monsters.inner[helper_mon_ix].teki_name
             + "\n敵の防御力を"
-            + ((int)(ma2Global.mc_monsters.inner[mon_ix2].sa_down_neko_dp * 100)).ToString()
+            + ((int)(ma2Global.mc_monsters.inner[helper_mon_ix].sa_down_neko_dp * 100)).ToString()
             + "%下げる";
     case BattleStep.mon_attacking:
-        return ma2Global.mc_monsters.inner[mon_ix2].teki_name
+        return ma2Global.mc_monsters.inner[helper_mon_ix].teki_name
             + "\nふつうに攻撃する";
     }
     return string.Empty;
@@ -1945,9 +1943,9 @@ void setup_helper_icon(int helper_ix, GameObject helper_icon) {
         string sp = ma2Utils.get_monster_sprite_name(ma2Global.pref.helpers[g_cur_selected_helper_ix]);
         helper_icon.GetComponent<UIButton>().normalSprite = sp;
         uis.spriteName = sp;
-        UIRect u1 = helper_icon.GetComponent<UISprite>().GetComponent<UIRect>();
-        UIRect u2 = g_helper_selected.GetComponent<UISprite>().GetComponent<UIRect>();
-        u2.transform.localPosition = u1.transform.localPosition;
+        UIRect icon_rect = helper_icon.GetComponent<UISprite>().GetComponent<UIRect>();
+        UIRect selected_rect = g_helper_selected.GetComponent<UISprite>().GetComponent<UIRect>();
+        selected_rect.transform.localPosition = icon_rect.transform.localPosition;
         show_msg(get_helpers_skill_text(helper_ix), true);
     } else {
         helper_icon.SetActive(false);
@@ -2263,8 +2261,8 @@ public void neko_hit() {
         l_mon_damage.text     = "-" + __damage_to_monster;
         play_se(m_se_ma2_display);
         t_full_flash_white.SetActive(true);
-        t_full_flash_white_tweeter.ResetToBeginning();
-        t_full_flash_white_tweeter.PlayForward();
+        t_full_flash_white_tweener.ResetToBeginning();
+        t_full_flash_white_tweener.PlayForward();
 
         if (__damage_to_monster_is_kaisin) {
             g_kaisin_moji.SetActive(true);
@@ -2313,8 +2311,8 @@ public void monster_hit() {
 
         play_se(m_se_ma2_damage);
         t_full_flash_red.SetActive(true);
-        t_full_flash_red_tweeter.ResetToBeginning();
-        t_full_flash_red_tweeter.PlayForward();
+        t_full_flash_red_tweener.ResetToBeginning();
+        t_full_flash_red_tweener.PlayForward();
     } else {
         l_neko_damage.text = string.Empty;
         l_mon_damage.text     = string.Empty;
@@ -2458,9 +2456,9 @@ public void b_pause_stop_battle() {
 void init_adfurikun() {
 //========================================================================
     m_adfuri = null;
-    GameObject adfri = GameObject.Find("AdfurikunMovieRewardUtility");
-    if (adfri != null) {
-        m_adfuri = adfri.GetComponent<AdfurikunMovieRewardUtility>();
+    GameObject adfuri_obj = GameObject.Find("AdfurikunMovieRewardUtility");
+    if (adfuri_obj != null) {
+        m_adfuri = adfuri_obj.GetComponent<AdfurikunMovieRewardUtility>();
         m_adfuri.setMovieRewardSrcObject(gameObject);
     }
     m_adfuri_state = AdfurikunMovieRewardUtility.ADF_MovieStatus.NOT_INIT;
@@ -2492,8 +2490,7 @@ Debug.Log("yaruki reset for movie.");
 //========================================================================
 void MovieRewardCallback(ArrayList vars) {
 //========================================================================
-    int tmp = (int)vars[0];
-    m_adfuri_state = (AdfurikunMovieRewardUtility.ADF_MovieStatus)tmp;
+    m_adfuri_state = (AdfurikunMovieRewardUtility.ADF_MovieStatus)(int)vars[0];
 
     switch (m_adfuri_state) {
     case AdfurikunMovieRewardUtility.ADF_MovieStatus.NOT_INIT:
