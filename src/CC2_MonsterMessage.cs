@@ -49,13 +49,13 @@ public class CC2_MonsterMessage : MonoBehaviour {
 		Debug.Log ("TweenAlphaAll");
 		TweenAlpha tweenAlpha = null;
 
-		UISprite[] widgets2 = _goObj.GetComponentsInChildren<UISprite> ();
-		foreach (UISprite w in widgets2) {
+		UISprite[] sprites = _goObj.GetComponentsInChildren<UISprite> ();
+		foreach (UISprite w in sprites) {
 			tweenAlpha = TweenAlpha.Begin (w.gameObject, _fTime, _fAlpha);
 		}
 
-		UILabel[] widgets3 = _goObj.GetComponentsInChildren<UILabel> ();
-		foreach (UILabel w in widgets3) {
+		UILabel[] labels = _goObj.GetComponentsInChildren<UILabel> ();
+		foreach (UILabel w in labels) {
 			tweenAlpha = TweenAlpha.Begin (w.gameObject, _fTime, _fAlpha);
 		}
 		
@@ -121,29 +121,29 @@ public class CC2_MonsterMessage : MonoBehaviour {
 		}
 
 		// --- update text
-		GameObject T3 = m_MonsterMessageCover.transform.Find ("Msg_panel").gameObject;
-		GameObject T4 = T3.transform.Find ("msg").gameObject;
-		UILabel    T5 = T4.GetComponent<UILabel> ();
+		GameObject msg_panel = m_MonsterMessageCover.transform.Find ("Msg_panel").gameObject;
+		GameObject msg_obj = msg_panel.transform.Find ("msg").gameObject;
+		UILabel    msg_label = msg_obj.GetComponent<UILabel> ();
 		switch (what) {
 		case MessageType.make_helper:
-			T5.text = ma2Global.mc_monsters.inner[monster_number_ix].teki_name + "が\n仲間になりました！";
+			msg_label.text = ma2Global.mc_monsters.inner[monster_number_ix].teki_name + "が\n仲間になりました！";
 			break;
 		case MessageType.level_up:
-			T5.text = ma2Global.mc_monsters.inner[monster_number_ix].teki_name + "が\nレベル" + this_level.ToString () + "になりました！";
+			msg_label.text = ma2Global.mc_monsters.inner[monster_number_ix].teki_name + "が\nレベル" + this_level.ToString () + "になりました！";
 			break;
 		}
 
 
 		// --- update the monster
-		GameObject T1 = m_MonsterMessageCover.transform.Find ("MonBase").gameObject;
-		T1.SetActive(true);
-		GameObject T2 = T1.transform.Find ("mon_icon").gameObject;
-		UISprite t2 = T2.GetComponent<UISprite>();
-		t2.spriteName = ma2Utils.get_monster_sprite_name(monster_number);
-		T2.SetActive(true);
+		GameObject mon_base = m_MonsterMessageCover.transform.Find ("MonBase").gameObject;
+		mon_base.SetActive(true);
+		GameObject mon_icon = mon_base.transform.Find ("mon_icon").gameObject;
+		UISprite mon_icon_sprite = mon_icon.GetComponent<UISprite>();
+		mon_icon_sprite.spriteName = ma2Utils.get_monster_sprite_name(monster_number);
+		mon_icon.SetActive(true);
 
-		GameObject T2a = T1.transform.Find ("buki_icon").gameObject;
-		T2a.SetActive(false);
+		GameObject buki_icon = mon_base.transform.Find ("buki_icon").gameObject;
+		buki_icon.SetActive(false);
 	}
 
 	// ------------------- buki message
@@ -170,36 +170,36 @@ public class CC2_MonsterMessage : MonoBehaviour {
 		}
 		
 		// --- update text
-		GameObject T3 = m_MonsterMessageCover.transform.Find ("Msg_panel").gameObject;
-		GameObject T4 = T3.transform.Find ("msg").gameObject;
-		UILabel    T5 = T4.GetComponent<UILabel> ();
+		GameObject msg_panel = m_MonsterMessageCover.transform.Find ("Msg_panel").gameObject;
+		GameObject msg_obj = msg_panel.transform.Find ("msg").gameObject;
+		UILabel    msg_label = msg_obj.GetComponent<UILabel> ();
 		switch (buki_number) {
-		case 1:
-			T5.text = "刀が\nレベル" + ma2Global.pref.neko_katana_level.ToString () + "になりました！";
+		case BTA_KATANA:
+			msg_label.text = "刀が\nレベル" + ma2Global.pref.neko_katana_level.ToString () + "になりました！";
 			break;
-		case 2:
-			T5.text = "鎧が\nレベル" + ma2Global.pref.neko_yoroi_level.ToString () + "になりました！";
+		case BTB_YOROI:
+			msg_label.text = "鎧が\nレベル" + ma2Global.pref.neko_yoroi_level.ToString () + "になりました！";
 			break;
-		case 3:
-			T5.text = "ブーツが\nレベル" + ma2Global.pref.neko_boots_level.ToString () + "になりました！";
+		case BTC_BOOTS:
+			msg_label.text = "ブーツが\nレベル" + ma2Global.pref.neko_boots_level.ToString () + "になりました！";
 			break;
-		case 4:
-			T5.text = "鈴が\nレベル" + ma2Global.pref.neko_suzu_level.ToString () + "になりました！";
+		case BTD_BELL:
+			msg_label.text = "鈴が\nレベル" + ma2Global.pref.neko_suzu_level.ToString () + "になりました！";
 			break;
 		}
 		
 		
 		// --- update the buki
-		GameObject T1 = m_MonsterMessageCover.transform.Find ("MonBase").gameObject;
-		T1.SetActive(true);
-		GameObject T2 = T1.transform.Find ("buki_icon").gameObject;
-		UISprite t2 = T2.GetComponent<UISprite>();
+		GameObject mon_base = m_MonsterMessageCover.transform.Find ("MonBase").gameObject;
+		mon_base.SetActive(true);
+		GameObject buki_icon = mon_base.transform.Find ("buki_icon").gameObject;
+		UISprite buki_icon_sprite = buki_icon.GetComponent<UISprite>();
 		// Equipment sprites use the tab number as a three-digit suffix: tab 2 gives pic_sobi_002.
-		t2.spriteName = "pic_sobi_" + buki_number.ToString ("000");
-		T2.SetActive(true);
+		buki_icon_sprite.spriteName = "pic_sobi_" + buki_number.ToString ("000");
+		buki_icon.SetActive(true);
 		
-		GameObject T2a = T1.transform.Find ("mon_icon").gameObject;
-		T2a.SetActive(false);
+		GameObject mon_icon = mon_base.transform.Find ("mon_icon").gameObject;
+		mon_icon.SetActive(false);
 	}
 
 	// ------------------------ normal message -- "you can make helper"
@@ -208,15 +208,15 @@ public class CC2_MonsterMessage : MonoBehaviour {
 		m_MonsterMessageCover.SetActive(true);
 		
 		// --- update text
-		GameObject T3 = m_MonsterMessageCover.transform.Find ("Msg_panel").gameObject;
-		GameObject T4 = T3.transform.Find ("msg").gameObject;
-		UILabel    T5 = T4.GetComponent<UILabel> ();
-		T5.text = "仲間になったバケ物は\nバトルで助っ人として使えます";
+		GameObject msg_panel = m_MonsterMessageCover.transform.Find ("Msg_panel").gameObject;
+		GameObject msg_obj = msg_panel.transform.Find ("msg").gameObject;
+		UILabel    msg_label = msg_obj.GetComponent<UILabel> ();
+		msg_label.text = "仲間になったバケ物は\nバトルで助っ人として使えます";
 		
 		
 		// --- do not show the monster
-		GameObject T1 = m_MonsterMessageCover.transform.Find ("MonBase").gameObject;
-		T1.SetActive(false);
+		GameObject mon_base = m_MonsterMessageCover.transform.Find ("MonBase").gameObject;
+		mon_base.SetActive(false);
 	}
 
 	// --------------------------
@@ -326,22 +326,22 @@ public class CC2_MonsterMessage : MonoBehaviour {
 	void buki_reset(int new_tab_number) {
 		m_cur_buki_tab_number = new_tab_number;
 		
-		GameObject BtnNULL_OFF;
+		GameObject tab_obj;
 
-		BtnNULL_OFF = m_buki_cover.transform.Find ("Tab1").gameObject;
-		BtnNULL_OFF.GetComponent<UISprite>().spriteName = (m_cur_buki_tab_number == BTA_KATANA) ? "tab_sobi_a_on" : "tab_sobi_a_off";
-		BtnNULL_OFF = m_buki_cover.transform.Find ("Tab2").gameObject;
-		BtnNULL_OFF.GetComponent<UISprite>().spriteName = (m_cur_buki_tab_number == BTB_YOROI) ? "tab_sobi_b_on" : "tab_sobi_b_off";
-		BtnNULL_OFF = m_buki_cover.transform.Find ("Tab3").gameObject;
-		BtnNULL_OFF.GetComponent<UISprite>().spriteName = (m_cur_buki_tab_number == BTC_BOOTS) ? "tab_sobi_c_on" : "tab_sobi_c_off";
-		BtnNULL_OFF = m_buki_cover.transform.Find ("Tab4").gameObject;
-		BtnNULL_OFF.GetComponent<UISprite>().spriteName = (m_cur_buki_tab_number == BTD_BELL) ? "tab_sobi_d_on" : "tab_sobi_d_off";
+		tab_obj = m_buki_cover.transform.Find ("Tab1").gameObject;
+		tab_obj.GetComponent<UISprite>().spriteName = (m_cur_buki_tab_number == BTA_KATANA) ? "tab_sobi_a_on" : "tab_sobi_a_off";
+		tab_obj = m_buki_cover.transform.Find ("Tab2").gameObject;
+		tab_obj.GetComponent<UISprite>().spriteName = (m_cur_buki_tab_number == BTB_YOROI) ? "tab_sobi_b_on" : "tab_sobi_b_off";
+		tab_obj = m_buki_cover.transform.Find ("Tab3").gameObject;
+		tab_obj.GetComponent<UISprite>().spriteName = (m_cur_buki_tab_number == BTC_BOOTS) ? "tab_sobi_c_on" : "tab_sobi_c_off";
+		tab_obj = m_buki_cover.transform.Find ("Tab4").gameObject;
+		tab_obj.GetComponent<UISprite>().spriteName = (m_cur_buki_tab_number == BTD_BELL) ? "tab_sobi_d_on" : "tab_sobi_d_off";
 
 		// ------- update icon
-		GameObject Bodowa;
-		Bodowa = m_buki_cover.transform.Find ("buki_icon").gameObject;
-		UISprite t01 = Bodowa.GetComponent<UISprite>();
-		t01.spriteName = "pic_sobi_" + m_cur_buki_tab_number.ToString ("000");
+		GameObject buki_icon;
+		buki_icon = m_buki_cover.transform.Find ("buki_icon").gameObject;
+		UISprite buki_icon_sprite = buki_icon.GetComponent<UISprite>();
+		buki_icon_sprite.spriteName = "pic_sobi_" + m_cur_buki_tab_number.ToString ("000");
 
 		int old_level;
 		switch (new_tab_number) {
@@ -385,69 +385,69 @@ public class CC2_MonsterMessage : MonoBehaviour {
 			}
 		}
 		
-		UILabel L1 = m_buki_cover.transform.Find ("mon_lv_from").gameObject.GetComponent<UILabel>();
-		L1.text = old_level.ToString ("0");
-		UILabel L2 = m_buki_cover.transform.Find ("mon_lv_to").gameObject.GetComponent<UILabel>();
+		UILabel label_lv_from = m_buki_cover.transform.Find ("mon_lv_from").gameObject.GetComponent<UILabel>();
+		label_lv_from.text = old_level.ToString ("0");
+		UILabel label_lv_to = m_buki_cover.transform.Find ("mon_lv_to").gameObject.GetComponent<UILabel>();
 		if (can_upgrade) {
-			L2.text = new_level.ToString ("0");
+			label_lv_to.text = new_level.ToString ("0");
 		} else {
-			L2.text = string.Empty;
+			label_lv_to.text = string.Empty;
 		}
 
-		UILabel L3 = m_buki_cover.transform.Find ("mon_text").gameObject.GetComponent<UILabel>();
+		UILabel label_text = m_buki_cover.transform.Find ("mon_text").gameObject.GetComponent<UILabel>();
 		int old_value;
 		int new_value;
 		switch (new_tab_number) {
 		case BTA_KATANA:
-			L3.text = "攻撃力：";
+			label_text.text = "攻撃力：";
 			// Stats are scaled by 1000 and truncated for display, e.g. a katana_ap of 1.2345 shows
 			// as 1234.
 			old_value = (int)(ma2Global.mc_equipments.inner[old_level_ix].katana_ap*1000.0);
 			new_value = (int)(ma2Global.mc_equipments.inner[new_level_ix].katana_ap*1000.0);
 			break;
 		case BTB_YOROI:
-			L3.text = "防御力：";
+			label_text.text = "防御力：";
 			old_value = (int)(ma2Global.mc_equipments.inner[old_level_ix].yoroi_dp*1000.0);
 			new_value = (int)(ma2Global.mc_equipments.inner[new_level_ix].yoroi_dp*1000.0);
 			break;
 		case BTC_BOOTS:
-			L3.text = "素早さ：";
+			label_text.text = "素早さ：";
 			old_value = (int)(ma2Global.mc_equipments.inner[old_level_ix].boots_quick*1000.0);
 			new_value = (int)(ma2Global.mc_equipments.inner[new_level_ix].boots_quick*1000.0);
 			break;
 		default: // case BTD_BELL:
-			L3.text = "運：";
+			label_text.text = "運：";
 			old_value = (int)(ma2Global.mc_equipments.inner[old_level_ix].suzu_luck*1000.0);
 			new_value = (int)(ma2Global.mc_equipments.inner[new_level_ix].suzu_luck*1000.0);
 			break;
 		}
 
 		if (can_upgrade) {
-			L3.text += old_value.ToString ("0") + "→" + new_value.ToString ("0");
+			label_text.text += old_value.ToString ("0") + "→" + new_value.ToString ("0");
 		} else {
-			L3.text += old_value.ToString ("0");
+			label_text.text += old_value.ToString ("0");
 		}
 
 		// ------ hide icons and texts first
-		GameObject[] A1 = new GameObject[4];
-		GameObject[] A2 = new GameObject[4];
-		GameObject[] A3 = new GameObject[4];
+		GameObject[] check_objs = new GameObject[4];
+		GameObject[] icon_objs = new GameObject[4];
+		GameObject[] text_objs = new GameObject[4];
 
 		for (int i=0; i < 4; i++) {
 			
-			A1[i] = m_buki_cover.transform.Find ("mon_item_check_" + (i + 1).ToString("0")).gameObject;
-			A2[i] = m_buki_cover.transform.Find ("mon_item_icon_" + (i + 1).ToString("0")).gameObject;
-			A3[i] = m_buki_cover.transform.Find ("mon_item_text_" + (i + 1).ToString("0")).gameObject;
+			check_objs[i] = m_buki_cover.transform.Find ("mon_item_check_" + (i + 1).ToString("0")).gameObject;
+			icon_objs[i] = m_buki_cover.transform.Find ("mon_item_icon_" + (i + 1).ToString("0")).gameObject;
+			text_objs[i] = m_buki_cover.transform.Find ("mon_item_text_" + (i + 1).ToString("0")).gameObject;
 			
-			A1[i].SetActive(false); // check
-			A2[i].SetActive(false); // icon
-			A3[i].SetActive(false); // text 
+			check_objs[i].SetActive(false); // check
+			icon_objs[i].SetActive(false); // icon
+			text_objs[i].SetActive(false); // text 
 		}
 
-		bool wait_to_upgrade_equipment=can_upgrade;
+		bool upgrade_enabled=can_upgrade;
 		if (can_upgrade) {
 			// n_needs packs the non-zero needs into the first slots in order. Only four slots
-			// exist, so a level with more than four non-zero needs would index past A1..A3.
+			// exist, so a level with more than four non-zero needs would index past check_objs, icon_objs and text_objs.
 			int n_needs=0;
 			
 			// --- update the resource icons and is-enough labels
@@ -479,18 +479,18 @@ public class CC2_MonsterMessage : MonoBehaviour {
 					}
 					int i_have = ma2Global.pref.items[item_num];
 					
-					A2[n_needs].SetActive(true);
-					A3[n_needs].SetActive(true);
+					icon_objs[n_needs].SetActive(true);
+					text_objs[n_needs].SetActive(true);
 					// Sprite names are 1-based and three digits: item 11 uses icon_item_012.
-					A2[n_needs].GetComponent<UISprite>().spriteName = "icon_item_" + (item_num + 1).ToString ("000");
-					A3[n_needs].GetComponent<UILabel>().text = i_have.ToString("#,0") + " / " + i_need.ToString("#,0");
+					icon_objs[n_needs].GetComponent<UISprite>().spriteName = "icon_item_" + (item_num + 1).ToString ("000");
+					text_objs[n_needs].GetComponent<UILabel>().text = i_have.ToString("#,0") + " / " + i_need.ToString("#,0");
 					
 					if (i_have >= i_need) {
 						// OK
-						A1[n_needs].SetActive(true);
+						check_objs[n_needs].SetActive(true);
 					} else {
 						// NG: not enough items needed
-						wait_to_upgrade_equipment=false;
+						upgrade_enabled=false;
 					}
 					
 					++n_needs;
@@ -498,48 +498,48 @@ public class CC2_MonsterMessage : MonoBehaviour {
 			}
 		}
 	
-		GameObject BtnNULL_UP;
+		GameObject up_obj;
 		
-		BtnNULL_UP	= m_buki_cover.transform.Find ("mon_up").gameObject;
-		BtnNULL_UP.GetComponent<UIButton>().isEnabled = wait_to_upgrade_equipment; 
+		up_obj	= m_buki_cover.transform.Find ("mon_up").gameObject;
+		up_obj.GetComponent<UIButton>().isEnabled = upgrade_enabled; 
 		
-		BtnNULL_OFF = m_buki_cover.transform.Find ("Tab1_UP").gameObject;
+		tab_obj = m_buki_cover.transform.Find ("Tab1_UP").gameObject;
 		// The per-tab UP markers are computed independently of the selected tab, so every tab
 		// shows whether it can be upgraded right now.
-		BtnNULL_OFF.SetActive(can_upgrade_buki(false, BTA_KATANA));
-		BtnNULL_UP	 = m_buki_cover.transform.Find ("Tab2_UP").gameObject;
-		BtnNULL_UP.SetActive(can_upgrade_buki(false, BTB_YOROI));
-		BtnNULL_UP	 = m_buki_cover.transform.Find ("Tab3_UP").gameObject;
-		BtnNULL_UP.SetActive(can_upgrade_buki(false, BTC_BOOTS));
-		BtnNULL_UP	 = m_buki_cover.transform.Find ("Tab4_UP").gameObject;
-		BtnNULL_UP.SetActive(can_upgrade_buki(false, BTD_BELL));
+		tab_obj.SetActive(can_upgrade_buki(false, BTA_KATANA));
+		up_obj	 = m_buki_cover.transform.Find ("Tab2_UP").gameObject;
+		up_obj.SetActive(can_upgrade_buki(false, BTB_YOROI));
+		up_obj	 = m_buki_cover.transform.Find ("Tab3_UP").gameObject;
+		up_obj.SetActive(can_upgrade_buki(false, BTC_BOOTS));
+		up_obj	 = m_buki_cover.transform.Find ("Tab4_UP").gameObject;
+		up_obj.SetActive(can_upgrade_buki(false, BTD_BELL));
 	}
 
 	public void buki_list_tab_1() {
 		m_castle_controller.se_click();
-		buki_reset(1);
+		buki_reset(BTA_KATANA);
 	}
 	
 	public void buki_list_tab_2() {
 		m_castle_controller.se_click();
-		buki_reset(2);
+		buki_reset(BTB_YOROI);
 	}
 	
 	public void buki_list_tab_3() {
 		m_castle_controller.se_click();
-		buki_reset(3);
+		buki_reset(BTC_BOOTS);
 	}
 	
 	public void buki_list_tab_4() {
 		m_castle_controller.se_click();
-		buki_reset(4);
+		buki_reset(BTD_BELL);
 	}
 	
 	public void show_buki_list() {
 		m_castle_controller.se_click();
 
 		m_buki_cover.SetActive(true);
-		buki_reset(1);
+		buki_reset(BTA_KATANA);
 	}
 
 	public void buki_b_close() {
@@ -583,38 +583,38 @@ public class CC2_MonsterMessage : MonoBehaviour {
 
 	// ------------------------------------- item list
 	void show_one_list_item(int list_ix, string icon_name, string name, int counter) {
-		GameObject Bodowa;
-		Bodowa = m_item_list_cover.transform.Find("Base" + (list_ix+1).ToString("0")).gameObject;
-		GameObject Icon_n = Bodowa.transform.Find("Icon" + (list_ix+1).ToString("0")).gameObject;
-		GameObject Name_n = Bodowa.transform.Find("Name" + (list_ix+1).ToString("0")).gameObject;
-		GameObject Count_n = Bodowa.transform.Find("Count" + (list_ix+1).ToString("0")).gameObject;
+		GameObject row_base;
+		row_base = m_item_list_cover.transform.Find("Base" + (list_ix+1).ToString("0")).gameObject;
+		GameObject Icon_n = row_base.transform.Find("Icon" + (list_ix+1).ToString("0")).gameObject;
+		GameObject Name_n = row_base.transform.Find("Name" + (list_ix+1).ToString("0")).gameObject;
+		GameObject Count_n = row_base.transform.Find("Count" + (list_ix+1).ToString("0")).gameObject;
 		
-		Bodowa.SetActive(true); 
-		UISprite t1 = Icon_n.GetComponent<UISprite>();
-		t1.spriteName = icon_name;
-		UILabel t2 = Name_n.GetComponent<UILabel>();
-		t2.text = name;
-		UILabel t3 = Count_n.GetComponent<UILabel>();
-		t3.text = counter.ToString("0");
+		row_base.SetActive(true); 
+		UISprite icon_sprite = Icon_n.GetComponent<UISprite>();
+		icon_sprite.spriteName = icon_name;
+		UILabel name_label = Name_n.GetComponent<UILabel>();
+		name_label.text = name;
+		UILabel count_label = Count_n.GetComponent<UILabel>();
+		count_label.text = counter.ToString("0");
 	}
 	
 	void hide_one_list_item(int list_ix) {
 		
-		GameObject Bodowa;
-		Bodowa = m_item_list_cover.transform.Find("Base" + (list_ix+1).ToString("0")).gameObject;
+		GameObject row_base;
+		row_base = m_item_list_cover.transform.Find("Base" + (list_ix+1).ToString("0")).gameObject;
 
-		Bodowa.SetActive(false); 
+		row_base.SetActive(false); 
 	}
 
 	void item_list_reset(int new_tab_number) {
 		m_cur_item_list_tab_number = new_tab_number;
 		
-		GameObject BtnNULL_OFF;
+		GameObject tab_obj;
 		
-		BtnNULL_OFF = m_item_list_cover.transform.Find ("Tab1").gameObject;
-		BtnNULL_OFF.GetComponent<UISprite>().spriteName = (m_cur_item_list_tab_number == ITEM_BUTTON_TYPE_NORMAL) ? "tab_item_a_on" : "tab_item_a_off";
-		BtnNULL_OFF = m_item_list_cover.transform.Find ("Tab3").gameObject;
-		BtnNULL_OFF.GetComponent<UISprite>().spriteName = (m_cur_item_list_tab_number == ITEM_BUTTON_TYPE_KEY) ? "tab_item_c_on" : "tab_item_c_off";
+		tab_obj = m_item_list_cover.transform.Find ("Tab1").gameObject;
+		tab_obj.GetComponent<UISprite>().spriteName = (m_cur_item_list_tab_number == ITEM_BUTTON_TYPE_NORMAL) ? "tab_item_a_on" : "tab_item_a_off";
+		tab_obj = m_item_list_cover.transform.Find ("Tab3").gameObject;
+		tab_obj.GetComponent<UISprite>().spriteName = (m_cur_item_list_tab_number == ITEM_BUTTON_TYPE_KEY) ? "tab_item_c_on" : "tab_item_c_off";
 		
 		int found_item_count = 0;
 		

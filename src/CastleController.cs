@@ -90,10 +90,10 @@ public class CastleController : MonoBehaviour {
 
     /// <summary>
     /// Gives a debug state: 19 floors, every monster as a helper and marked not new, monsters 1 to
-    /// 10 upgradeable, resources full. Nothing shown here calls it.
+    /// 10 upgradeable, resources full. Nothing calls it.
     /// </summary>
     void setup_test_params() {
-        ma2Global.pref.cur_castle_floors = 19;
+        ma2Global.pref.cur_castle_floors = ma2Global.K_MAX_FLOORS;
 
         for (int i=1  ;  i<= ma2Global.n_monster  ;  i++)
         {
@@ -223,7 +223,7 @@ public class CastleController : MonoBehaviour {
 
         for (int floor = 0;  floor< ma2Global.K_MAX_FLOORS; floor++ )
         {
-            m_floors[floor] = NGUITools.AddChild(m_castle_base, m_floor_prefab); ;
+            m_floors[floor] = NGUITools.AddChild(m_castle_base, m_floor_prefab);
 
             // 下の方に行くほど、高さが小さい。
             m_floors[floor].transform.localPosition = new Vector3(0, K_BASE_Y + K_BASE_Y * floor, 0);
@@ -237,9 +237,7 @@ public class CastleController : MonoBehaviour {
             for (int index   = 0  ;  index<  ma2Global.N_ROOMS_IN_FLOOR   ;  index++  )
             {
 
-                // The multiplier 3 matches the three rooms per floor; it must change together with
-                // N_ROOMS_IN_FLOOR or room slots will overlap.
-                int objix = floor * 3 + index;
+                int objix = floor * ma2Global.N_ROOMS_IN_FLOOR + index;
 
                 // Children are found by name ("mon1", "mon1_item", "mon1_help" and so on); a
                 // missing child throws here.
@@ -338,7 +336,7 @@ public class CastleController : MonoBehaviour {
                 for (int index = 0; index < ma2Global.N_ROOMS_IN_FLOOR; index++)
                 {
 
-                    int objix = floor * 3 + index;                  
+                    int objix = floor * ma2Global.N_ROOMS_IN_FLOOR + index;                  
 
                     // Rooms with no living monster are left as they are;
                     // find_and_set_OnTapInRoom_script hid them at start, and nothing here hides
@@ -624,8 +622,7 @@ public class CastleController : MonoBehaviour {
 
 		// OnTapInRoom takes exactly one GameObject parameter; renaming it or changing its
 		// signature breaks this string-based delegate.
-		EventDelegate.Parameter parameter = event_delegate.parameters [0];
-		parameter.obj = obj;
+		event_delegate.parameters [0].obj = obj;
 
 
 
@@ -742,8 +739,7 @@ public class CastleController : MonoBehaviour {
 
         UISprite us = m_mon_cover.transform.Find("mon_icon").gameObject.GetComponent<UISprite>();
         
-        string name =  ma2Utils.get_monster_sprite_name(monster_number);
-        us.spriteName = name;
+        us.spriteName = ma2Utils.get_monster_sprite_name(monster_number);
 
         mobj_name = m_mon_cover.transform.Find ("mon_text").gameObject;
 		mobj_name.GetComponent<UILabel> ().text = ma2Text.get_monster_text_1 (m_cur_shown_monster_ix);
@@ -930,16 +926,16 @@ public class CastleController : MonoBehaviour {
 
     void hide_monster_list() {
 
-        GameObject mobj_info  = m_help_list_cover.transform.Find("Scroll View").gameObject;
+        GameObject mobj_ScrollView  = m_help_list_cover.transform.Find("Scroll View").gameObject;
 
-        mobj_info.SetActive(false);
+        mobj_ScrollView.SetActive(false);
     }
 
     void show_monster_list() {
 
-        GameObject mobj_info = m_help_list_cover.transform.Find("Scroll View").gameObject;
+        GameObject mobj_ScrollView = m_help_list_cover.transform.Find("Scroll View").gameObject;
 
-        mobj_info.SetActive(true);
+        mobj_ScrollView.SetActive(true);
     }
 
 
@@ -1160,7 +1156,7 @@ public class CastleController : MonoBehaviour {
 
     /// <summary>
     /// Rebuilds the helper-candidate grid for tab 1 to 4, which are normal, debuff-type,
-    /// defence-down or freeze, and heal monsters. It also sets __latest_monsters_in_this_tab for
+    /// defence-down or freeze, and heal monsters. It also sets m_n_monsters_in_this_tab for
     /// show_help_list.
     /// </summary>
     void mon_list_reset(int new_tab_number) {
@@ -1195,7 +1191,7 @@ public class CastleController : MonoBehaviour {
 
         int n_found = 0;
 
-        __latest_monsters_in_this_tab = 0;
+        m_n_monsters_in_this_tab = 0;
 
 
 
@@ -1289,7 +1285,7 @@ public class CastleController : MonoBehaviour {
 
             // ここから大体、頭のところへ助っ人を展開する時と同じ。
 
-            GameObject one_mon = NGUITools.AddChild(mobj_grid, m_mon_list_one_prefab); ;
+            GameObject one_mon = NGUITools.AddChild(mobj_grid, m_mon_list_one_prefab);
 
 
             // 生け捕りに成功したモンスターから リストの項目作成する。（このモンスターは助っ人ではないとする）
@@ -1299,7 +1295,7 @@ public class CastleController : MonoBehaviour {
 
             one_mon.SetActive(true);
 
-            __latest_monsters_in_this_tab++;
+            m_n_monsters_in_this_tab++;
 
 
 
@@ -1322,7 +1318,7 @@ public class CastleController : MonoBehaviour {
 
 
 
-    int __latest_monsters_in_this_tab ;
+    int m_n_monsters_in_this_tab ;
 
 
 
@@ -1383,16 +1379,16 @@ public class CastleController : MonoBehaviour {
 
         mon_list_reset(1);
         // Opens on the first tab that has candidates; if all are empty it falls back to tab 1.
-        if (__latest_monsters_in_this_tab == 0)
+        if (m_n_monsters_in_this_tab == 0)
         {
             mon_list_reset(2);
-            if (__latest_monsters_in_this_tab == 0)
+            if (m_n_monsters_in_this_tab == 0)
             {
                 mon_list_reset(3);
-                if (__latest_monsters_in_this_tab == 0)
+                if (m_n_monsters_in_this_tab == 0)
                 {
                     mon_list_reset(4);
-                    if (__latest_monsters_in_this_tab == 0)
+                    if (m_n_monsters_in_this_tab == 0)
                     {
                         mon_list_reset(1);
                     }
@@ -1493,7 +1489,7 @@ public class CastleController : MonoBehaviour {
         for (int i = 0; i < ma2Global.pref.n_helpers; i++)
         {
 
-            GameObject one_mon = NGUITools.AddChild(mobj_grid, m_mon_list_one_prefab); ;
+            GameObject one_mon = NGUITools.AddChild(mobj_grid, m_mon_list_one_prefab);
 
 
             // 生け捕りに成功したモンスターから 助っ人リストの項目作成する。
