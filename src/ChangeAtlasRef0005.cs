@@ -28,7 +28,7 @@ public class ChangeAtlasRef0005 : MonoBehaviour {
 
 		GameObject msg_obj = GameObject.Find("AtlasMessage");
 		// The on-screen message label is optional; without it only the atlas is switched.
-		UILabel u1_label = msg_obj != null ? msg_obj.GetComponent<UILabel>() : null;
+		UILabel msg_label = msg_obj != null ? msg_obj.GetComponent<UILabel>() : null;
 
 		// check disableInEditor flag
 		if (disableInEditor && Application.isEditor) {return;}
@@ -39,24 +39,24 @@ public class ChangeAtlasRef0005 : MonoBehaviour {
 			// if so, load the texture from the SHD folder within resources.
 			ReplacementAtlas = Resources.Load(SHDAtlasName, typeof(UIAtlas)) as UIAtlas;
 
-			if (u1_label != null) {
-				u1_label.text = "Setting texture to SHD.\nwidth = " + Screen.width + " height = " + Screen.height;
+			if (msg_label != null) {
+				msg_label.text = "Setting texture to SHD.\nwidth = " + Screen.width + " height = " + Screen.height;
 			}
 
 		} else if(Screen.height >= HDResolutionCutOff) {
 			// if so, load the texture from the HD folder within resources.
 			ReplacementAtlas = Resources.Load(HDAtlasName, typeof(UIAtlas)) as UIAtlas;
 
-			if (u1_label != null) {
-				u1_label.text = "Setting texture to HD.\nwidth = " + Screen.width + " height = " + Screen.height;
+			if (msg_label != null) {
+				msg_label.text = "Setting texture to HD.\nwidth = " + Screen.width + " height = " + Screen.height;
 			}
 
 		} else {
 			// otherwise load the texture from the SD folder within resources.
 			ReplacementAtlas = Resources.Load(SDAtlasName, typeof(UIAtlas)) as UIAtlas;
 
-			if (u1_label != null) {
-				u1_label.text = "Setting texture to SD.\nwidth = " + Screen.width + " height = " + Screen.height;
+			if (msg_label != null) {
+				msg_label.text = "Setting texture to SD.\nwidth = " + Screen.width + " height = " + Screen.height;
 			}
 		}
 

@@ -116,8 +116,7 @@ public class RouteController : MonoBehaviour {
 		m_se_player = this.gameObject.GetComponent<AudioSource> ();
 
 		// Adfuri操作の初期化
-		GameObject obj_adfuri = GameObject.Find ("AdfurikunMovieRewardUtility");
-		m_adfuri = obj_adfuri.GetComponent<AdfurikunMovieRewardUtility> ();
+		m_adfuri = GameObject.Find ("AdfurikunMovieRewardUtility").GetComponent<AdfurikunMovieRewardUtility> ();
 		m_adfuri.setMovieRewardSrcObject(gameObject);
 
 		//	メッセージ受け取り用のバッファ
@@ -156,7 +155,7 @@ public class RouteController : MonoBehaviour {
 
 		// Maps are added in reverse so the grid lays out area 9 first; onStoppedMoving relies on
 		// this ordering ("8 -").
-		m_route_maps = new GameObject[9];
+		m_route_maps = new GameObject[K_MAX_ROUTE_MAPS];
 		var parent = m_scroll_view.transform.FindChild("Grid").gameObject;
 		for (int i = K_MAX_ROUTE_MAPS - 1; i >= 0; i--) {
 			m_route_maps[i] = NGUITools.AddChild(parent, prefab_route_map);
@@ -184,7 +183,7 @@ public class RouteController : MonoBehaviour {
 		}
 
 		setup_all_cur_status();
-		// A delta of 10000 makes the spring jump almost instantly, and being >= 1000 it also skips
+		// A strength of 10000 makes the spring jump almost instantly, and being >= 1000 it also skips
 		// the slide sound.
 		scroll_to_map_loc(area_number[ma2Global.pref.major_num]-1, 10000);
 
@@ -260,15 +259,15 @@ public class RouteController : MonoBehaviour {
 	void setup_all_cur_status() {
 		m_syukuba_text.text = ma2Global.syukuba_name[ma2Global.pref.major_num];
 
-		bool[] is_max_area = new bool[K_MAX_ROUTE_MAPS];
+		bool[] is_open_area = new bool[K_MAX_ROUTE_MAPS];
 
 		for (int i = 0; i < K_MAX_ROUTE_MAPS; i++) {
-			is_max_area[i] = false;
+			is_open_area[i] = false;
 		}
 		for (int i = 0; i < K_MAX_ICONS; i++) {
 			if (ma2Global.pref.syukuba_can_go[i]) {
 				m_base_btn[i].GetComponent<UISprite>().spriteName = "point_on";
-				is_max_area[area_number[i]-1] = true;
+				is_open_area[area_number[i]-1] = true;
 			}else{
 				m_base_btn[i].GetComponent<UISprite>().spriteName = "point_off";
 			}
@@ -276,7 +275,7 @@ public class RouteController : MonoBehaviour {
 
 		max_showable_map_ix = 0;
 		for (int i = 0; i < K_MAX_ROUTE_MAPS; i++) {
-			if (is_max_area[i]) {
+			if (is_open_area[i]) {
 				max_showable_map_ix = i;
 				m_route_maps[i].GetComponent<UISprite>().alpha = 1;
 			}else{
@@ -302,9 +301,9 @@ public class RouteController : MonoBehaviour {
 		if (ma2Global.pref.mon_shown[ma2Global.nsd_stayinfo.boss_id[ma2Global.pref.major_num]]) {
 			m_boss_char.SetActive (false);
 
-			string s_monster_dir = "monster"+ma2Utils.get_pic_number_from_moster_number(
+			string s_monster_dir = "monster"+ma2Utils.get_pic_number_from_monster_number(
 				ma2Global.nsd_stayinfo.boss_id[ma2Global.pref.major_num]).ToString ("D3");
-			string s_helper_dir = "helper"+ma2Utils.get_pic_number_from_moster_number(
+			string s_helper_dir = "helper"+ma2Utils.get_pic_number_from_monster_number(
 				ma2Global.nsd_stayinfo.boss_id[ma2Global.pref.major_num]).ToString ("D3");
 			m_monster_obj = (GameObject)Instantiate (
 				Resources.Load ("battle/" + s_monster_dir + "/" + s_helper_dir, typeof(GameObject)),
@@ -316,8 +315,7 @@ public class RouteController : MonoBehaviour {
 			m_monster_obj.layer = 5;
 			change_color_of_all_child_sprite_and_layer (m_monster_obj,
 				System.Array.Find (ma2Global.mc_monsters.inner, m => m.teki_number == ma2Global.nsd_stayinfo.boss_id[ma2Global.pref.major_num]).col);
-			Animator anim = m_monster_obj.GetComponent<Animator> ();
-			anim.Play ("idle");
+			m_monster_obj.GetComponent<Animator> ().Play ("idle");
 
 		} else {
 			m_boss_char.SetActive (true);
@@ -354,10 +352,10 @@ public class RouteController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Springs the panel so map mapix is centred; a delta under 1000 counts as a visible slide and
+	/// Springs the panel so map mapix is centred; a strength under 1000 counts as a visible slide and
 	/// plays the sound if the panel moves.
 	/// </summary>
-	void scroll_to_map_loc(int mapix, float delta) {
+	void scroll_to_map_loc(int mapix, float strength) {
 		if (mapix > max_showable_map_ix) {
 			mapix = max_showable_map_ix;
 		}
@@ -371,8 +369,8 @@ public class RouteController : MonoBehaviour {
 			pos.y = m_scroll_panel.cachedTransform.localPosition.y;
 		}
 
-		SpringPanel.Begin(m_scroll_panel.cachedGameObject, pos, delta);
-		if (delta < 1000) {
+		SpringPanel.Begin(m_scroll_panel.cachedGameObject, pos, strength);
+		if (strength < 1000) {
 			if (pos.x != m_scroll_view.transform.localPosition.x && !ma2Global.pref.se_is_off) {
 				m_se_player.PlayOneShot(m_se_slide);
 			}
@@ -402,18 +400,18 @@ public class RouteController : MonoBehaviour {
 		}
 	}
 
-	public void OnTapSyukuba(int SyukubaNumber) {
+	public void OnTapSyukuba(int syukuba_ix) {
 		// m_b_work being hidden marks an auto-walk in progress, so taps are ignored.
 		if (!m_b_work.activeSelf) {
 			return;
 		}
 		ma2Global.sound_se_click();
 
-		if (ma2Global.pref.major_num == SyukubaNumber) {
+		if (ma2Global.pref.major_num == syukuba_ix) {
 			ma2Global.show_job_window_when_open_castle = false;
 			SceneManager.LoadScene("scn_castle");
-		} else if (ma2Global.pref.syukuba_can_go[SyukubaNumber]) {
-			confirm_enter_syukuba(SyukubaNumber, false);
+		} else if (ma2Global.pref.syukuba_can_go[syukuba_ix]) {
+			confirm_enter_syukuba(syukuba_ix, false);
 		}
 	}
 

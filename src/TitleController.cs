@@ -88,24 +88,24 @@ public class TitleController : MonoBehaviour {
 	}
 
 	void setup_sound_icons() {
-		GameObject gg = m_credit_bg.transform.FindChild("credit_bgm").gameObject;
-		if (gg != null) {
+		GameObject sound_btn = m_credit_bg.transform.FindChild("credit_bgm").gameObject;
+		if (sound_btn != null) {
 			if (ma2Global.pref.bgm_is_off) {
-				gg.GetComponent<UISprite>().spriteName = "btn_sound_off";
-				gg.GetComponent<UIButton>().normalSprite = "btn_sound_off";
+				sound_btn.GetComponent<UISprite>().spriteName = "btn_sound_off";
+				sound_btn.GetComponent<UIButton>().normalSprite = "btn_sound_off";
 			}else{
-				gg.GetComponent<UISprite>().spriteName = "btn_sound_on";
-				gg.GetComponent<UIButton>().normalSprite = "btn_sound_on";
+				sound_btn.GetComponent<UISprite>().spriteName = "btn_sound_on";
+				sound_btn.GetComponent<UIButton>().normalSprite = "btn_sound_on";
 			}
 		}
-		gg = m_credit_bg.transform.FindChild("credit_se").gameObject;
-		if (gg != null) {
+		sound_btn = m_credit_bg.transform.FindChild("credit_se").gameObject;
+		if (sound_btn != null) {
 			if (ma2Global.pref.se_is_off) {
-				gg.GetComponent<UISprite>().spriteName = "btn_sound_off";
-				gg.GetComponent<UIButton>().normalSprite = "btn_sound_off";
+				sound_btn.GetComponent<UISprite>().spriteName = "btn_sound_off";
+				sound_btn.GetComponent<UIButton>().normalSprite = "btn_sound_off";
 			}else{
-				gg.GetComponent<UISprite>().spriteName = "btn_sound_on";
-				gg.GetComponent<UIButton>().normalSprite = "btn_sound_on";
+				sound_btn.GetComponent<UISprite>().spriteName = "btn_sound_on";
+				sound_btn.GetComponent<UIButton>().normalSprite = "btn_sound_on";
 			}
 		}
 	}

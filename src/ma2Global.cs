@@ -1,5 +1,4 @@
 	using UnityEngine;
-using System; // DateTime
 
 public class ma2Global : SingletonMonoBehaviour<ma2Global>
 {
@@ -362,7 +361,6 @@ public class ma2Global : SingletonMonoBehaviour<ma2Global>
     public static void init_neko_rec ()
     {
         neko_rec.name = pref.neko_name ;
-        calc_neko_battle_param();
         calc_neko_battle_param();
     }
 

@@ -17,12 +17,12 @@ public static class ma2Utils {
 		return 0;
 	}
 
-	public static int get_pic_number_from_moster_number (int teki_number) {
+	public static int get_pic_number_from_monster_number (int teki_number) {
 		return ma2Global.mc_monsters.inner[get_monster_ix_from_monster_number (teki_number)].pic_num;
 	}
 
 	public static string get_monster_sprite_name (int teki_number) {
-		return "icon_monster_" + get_pic_number_from_moster_number (teki_number).ToString ("D3");
+		return "icon_monster_" + get_pic_number_from_monster_number (teki_number).ToString ("D3");
 	}
 
 	// 空いている最初の部屋に入れる。部屋がいっぱいなら false

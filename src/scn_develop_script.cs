@@ -160,8 +160,8 @@ public class scn_develop_script : MonoBehaviour {
 			cur_map_minor_num = ma2Global.pref.minor_num;
 		}
 
-		// This call raises pref.neko_level by one on every visit to this scene.
-		set_monster_to_syukuba_boss_and_se_neko_level_auto();
+		// This call keeps pref.neko_level as it is, resets the equipment levels and exp to match it, and recomputes the stats.
+		set_monster_to_syukuba_boss_and_set_neko_level_auto();
 		show_map_name();
 	}
 	void	Update () {
@@ -220,9 +220,9 @@ public class scn_develop_script : MonoBehaviour {
 		ma2Global.calc_neko_battle_param();
 		g_neko_level.text = ma2Global.pref.neko_level.ToString();
 		show_neko_info();
-		// Item slot 30 is topped up to at least 5 so the battle starts with recovery items.
-		if( ma2Global.pref.items[30] < 5 ){
-			ma2Global.pref.items[30]=5;		// 回復薬５個あることに
+		// The heal item is topped up to at least 5 so the battle starts with recovery items.
+		if( ma2Global.pref.items[(int)ma2Global.VirtualItemType.heal] < 5 ){
+			ma2Global.pref.items[(int)ma2Global.VirtualItemType.heal]=5;		// 回復薬５個あることに
 		}
 
 		ma2Global.pref.major_num = cur_map_major_num;
@@ -283,7 +283,7 @@ public class scn_develop_script : MonoBehaviour {
 		} else {
 			find_prev_map();		// マイナーをサーチ
 		}
-		set_monster_to_syukuba_boss_and_se_neko_level_auto();		// 次のモンスターとか猫素を強めに
+		set_monster_to_syukuba_boss_and_set_neko_level_auto();		// 次のモンスターとか猫素を強めに
 	}
 
 	/// <summary>
@@ -299,13 +299,13 @@ public class scn_develop_script : MonoBehaviour {
 		} else {
 			find_next_map();		// マイナーをサーチ
 		}
-		set_monster_to_syukuba_boss_and_se_neko_level_auto();	// 次のモンスターとか猫素を強めに
+		set_monster_to_syukuba_boss_and_set_neko_level_auto();	// 次のモンスターとか猫素を強めに
 	}
 
 	/// <summary>
 	/// 宿場替えに従ってモンスタと猫素自然レベルアップ設定をする
 	/// </summary>
-	private void	set_monster_to_syukuba_boss_and_se_neko_level_auto()
+	private void	set_monster_to_syukuba_boss_and_set_neko_level_auto()
 	{
 		set_monster_to( System.Array.FindIndex( ma2Global.mc_monsters.inner, m => m.teki_number == ma2Global.nsd_kaido.syukuba[ cur_map_major_num ].kaidou_boss_number ) );
 		// set_neko_level_to stores its argument minus one, so passing neko_level + 1 keeps the
@@ -423,14 +423,14 @@ public class scn_develop_script : MonoBehaviour {
 	/// </summary>
 	public void b_neko_up()
 	{
-		// The level is worked on as a zero-based x = level-1 and capped at inner.Length-1, so the
+		// The level is worked on as a zero-based level_ix = level-1 and capped at inner.Length-1, so the
 		// stored level runs from 1 up to inner.Length.
-		int x = ma2Global.pref.neko_level-1;
-		x++;
-		if( x >= ma2Global.mc_nekos.inner.Length ){
-			x = ma2Global.mc_nekos.inner.Length-1;		// 上限を超えてしまう
+		int level_ix = ma2Global.pref.neko_level-1;
+		level_ix++;
+		if( level_ix >= ma2Global.mc_nekos.inner.Length ){
+			level_ix = ma2Global.mc_nekos.inner.Length-1;		// 上限を超えてしまう
 		}
-		ma2Global.pref.neko_level = x + 1;
+		ma2Global.pref.neko_level = level_ix + 1;
 		set_buki_level_to_neko_level();
 		ma2Global.calc_neko_battle_param();
 		g_neko_level.text = ma2Global.pref.neko_level.ToString();
@@ -441,13 +441,13 @@ public class scn_develop_script : MonoBehaviour {
 	/// </summary>
 	public void b_neko_down()
 	{
-		int x = ma2Global.pref.neko_level - 1;
-		x--;
+		int level_ix = ma2Global.pref.neko_level - 1;
+		level_ix--;
 		// The stored level never drops below 1.
-		if( x < 0 ){
-			x = 0;		// マイナスにはならない
+		if( level_ix < 0 ){
+			level_ix = 0;		// マイナスにはならない
 		}
-		ma2Global.pref.neko_level = x + 1;
+		ma2Global.pref.neko_level = level_ix + 1;
 		set_buki_level_to_neko_level();
 		ma2Global.calc_neko_battle_param();
 		g_neko_level.text = ma2Global.pref.neko_level.ToString();
@@ -466,7 +466,7 @@ public class scn_develop_script : MonoBehaviour {
 		cur_map_major_num = ma2Global.pref.major_num;
 		cur_map_minor_num = ma2Global.pref.minor_num;
 
-		set_monster_to_syukuba_boss_and_se_neko_level_auto();
+		set_monster_to_syukuba_boss_and_set_neko_level_auto();
 		show_map_name();
 	}
 	/// <summary>
@@ -474,18 +474,18 @@ public class scn_develop_script : MonoBehaviour {
 	/// </summary>
 	public void get_all_helpers()
 	{
-		ma2Global.pref.cur_castle_floors = 19;
-		// Helper numbers run from 1 to 57, so mon_new must have at least 58 entries.
-		for( int i=1;i<=57;i++ ){
+		ma2Global.pref.cur_castle_floors = ma2Global.K_MAX_FLOORS;
+		// Helper numbers run from 1 to n_monster, so mon_new must have at least n_monster + 1 entries.
+		for( int i=1;i<=ma2Global.n_monster;i++ ){
 			ma2Utils.add_helper( i );		// 協力者にしてしまうと
 			ma2Global.pref.mon_new[ i ] = 0;			// もう新しく無くす
 		}
 		ma2Utils.sigen_full_for_debug();
-		// The party is rebuilt from helpers 1..5, replacing whatever was deployed.
-		for( int i=0;i<5;i++ ){
+		// The party is rebuilt from helpers 1..K_MAX_HELPERS, replacing whatever was deployed.
+		for( int i=0;i<ma2Global.K_MAX_HELPERS;i++ ){
 			ma2Global.pref.helpers[ i ] = i+1;			// いつもの五人衆に
 		}
-		ma2Global.pref.n_helpers = 5;
+		ma2Global.pref.n_helpers = ma2Global.K_MAX_HELPERS;
 	}
 
 	/// <summary>
