@@ -113,7 +113,7 @@ public class CastleTests {
 		s.Do("call help_list_tab_2", "tap m_mon_list_one_prefab(Clone) 0");
 		Assert.Contains("label \"ひとつ目小僧\"", s.Do("show mon_name"));
 		Assert.Contains("mon_helper_btn: active enabled", s.Do("show mon_helper_btn"));
-		for (int i = 0; i < 5; i++) s.Do("call mon_to_helper_button", "tap m_mon_list_one_prefab(Clone) 0");
+		for (int i = 0; i < ma2Global.K_MAX_HELPERS; i++) s.Do("call mon_to_helper_button", "tap m_mon_list_one_prefab(Clone) 0");
 		Assert.Equal(5, Kids("HelperGrid"));
 		Assert.Equal(new[] { 3, 4, 7, 8, 10 }, ma2Global.pref.helpers);
 		Assert.Contains("label \"助っ人の空きがありません。", s.Do("call mon_to_helper_button", "show mon_msg_text"));

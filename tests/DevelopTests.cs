@@ -93,8 +93,8 @@ public class DevelopTests {
 		Assert.Contains("sprite ma2_dev_noBattle_ck_1", s.Do("call toggle_ck_no_battle", "show g_ck_no_battle"));
 		s.Do("call get_all_helpers", "call b_Map_Next_Syukuba", "call save_data_to_cur_setting");
 		var p = ma2Global.pref;
-		Assert.Equal(Enumerable.Range(1, 57), p.living_monster_num.Take(57));
-		Assert.Equal(new[] { 1, 2, 3, 4, 5 }, p.helpers.Take(5));
+		Assert.Equal(Enumerable.Range(1, ma2Global.n_monster), p.living_monster_num.Take(ma2Global.K_MAX_ROOMS));
+		Assert.Equal(new[] { 1, 2, 3, 4, 5 }, p.helpers.Take(ma2Global.K_MAX_HELPERS));
 		Assert.Equal(9999, p.items[30]);
 		Assert.True(p.syukuba_can_go[54] && p.tema_end[53, 5] && p.tema_end[54, 4] && !p.tema_end[54, 5]);
 

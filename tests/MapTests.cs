@@ -155,7 +155,7 @@ public class MapTests {
 		WinBattle(s);
 		Assert.Contains("もう魚河岸には近づかないよ…", s.Do("show Message"));
 		Assert.Contains("label MissionLabel2: 2 / 3", s.Do("click", "wait 1.5", "ui"));
-		Assert.Empty(Engine.AllObjects().Where(o => o.name == "mon"));
+		Assert.DoesNotContain(Engine.AllObjects(), o => o.name == "mon");
 		Assert.Contains("item_2: active sprite item_031", s.Do("show item_2"));   // flag 52's reward
 
 		s.Do(Times(3, "key right", "wait 0.9"));

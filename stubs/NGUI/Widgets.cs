@@ -11,16 +11,12 @@ public abstract class UIRect : MonoBehaviour
 public class UIWidget : UIRect
 {
 	public Color color = Color.white;
-	public int width = 100;
-	public int height = 100;
 
 	public override float alpha { get => color.a; set => color.a = value; }
 
 	// As NGUI with a centred pivot: (x, y) is the lower-left corner, the widget's position its centre.
 	public override void SetRect(float x, float y, float width, float height)
 	{
-		this.width = (int)System.Math.Round(width);
-		this.height = (int)System.Math.Round(height);
 		transform.localPosition = new Vector3(x + width * 0.5f, y + height * 0.5f, transform.localPosition.z);
 	}
 }

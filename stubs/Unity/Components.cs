@@ -82,8 +82,7 @@ namespace UnityEngine
             if (!halfDone && played >= StateLength / 2)
             {
                 halfDone = true;
-                string s = state;
-                Engine.Guard(() => onHalfPlayed?.Invoke(this, s));
+                Engine.Guard(() => onHalfPlayed?.Invoke(this, state));
             }
             if (played >= StateLength && triggers.Count > 0) TakeTrigger();
             else if (played >= StateLength)

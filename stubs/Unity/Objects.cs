@@ -1,5 +1,5 @@
 // Stands in for Unity's object model: Object, GameObject, Component, Behaviour, MonoBehaviour, Transform,
-// ScriptableObject, SerializeField and WaitForSeconds (lenient finds as the design asks: scenes are not written).
+// ScriptableObject, SerializeField and WaitForSeconds (finds are lenient, since the scenes are not written).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -194,17 +194,17 @@ namespace UnityEngine
     public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> children = new List<Transform>();
-        Transform up;
+        Transform parentTransform;
 
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = new Vector3(1, 1, 1);
         public Quaternion rotation { get; set; } = Quaternion.identity;
 
-        Vector3 lossyScale => up == null ? localScale : Vector3.Scale(up.lossyScale, localScale);
+        Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
         public Vector3 position
         {
-            get => up == null ? localPosition : up.position + Vector3.Scale(up.lossyScale, localPosition);
-            set => localPosition = up == null ? value : up.InverseTransformPoint(value, localPosition);
+            get => parentTransform == null ? localPosition : parentTransform.position + Vector3.Scale(parentTransform.lossyScale, localPosition);
+            set => localPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value, localPosition);
         }
         public Vector3 InverseTransformPoint(Vector3 position) => InverseTransformPoint(position, position);
         Vector3 InverseTransformPoint(Vector3 p, Vector3 fallback) => Vector3.Divide(p - position, lossyScale, fallback);
@@ -212,20 +212,20 @@ namespace UnityEngine
         // Setting the parent keeps the world position and scale, as Unity does.
         public Transform parent
         {
-            get => up;
+            get => parentTransform;
             set
             {
                 Vector3 pos = position, scale = lossyScale;
                 Adopt(value);
                 position = pos;
-                if (up != null) localScale = Vector3.Divide(scale, up.lossyScale, localScale);
+                if (parentTransform != null) localScale = Vector3.Divide(scale, parentTransform.lossyScale, localScale);
                 Engine.AwakeTree(gameObject);
             }
         }
         internal void Adopt(Transform p)
         {
-            up?.children.Remove(this);
-            up = p;
+            parentTransform?.children.Remove(this);
+            parentTransform = p;
             p?.children.Add(this);
         }
 
